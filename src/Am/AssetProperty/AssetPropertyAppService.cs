@@ -102,7 +102,7 @@ namespace Am.AssetProperty
             foreach (var item in data)
             {
 
-                var versionData = (await _assetVersionRepository.GetQueryableAsync()).FirstOrDefault(m => m.DataType == CustomFieldDataType.AssetAuto && m.DataKey == item.Id);
+                var versionData = (await _assetVersionRepository.GetQueryableAsync()).FirstOrDefault(m => m.DataType == CustomFieldDataType.Asset && m.DataKey == item.Id);
                 var assetDto = MapAssetDtoFromCache(item);
                 if (versionData == null)
                 {
@@ -440,7 +440,7 @@ namespace Am.AssetProperty
             await _assetVersionRepository.InsertAsync(new AssetVersion(GuidGenerator.Create())
             {
                 Version = info.Version,
-                DataType = CustomFieldDataType.AssetAuto,
+                DataType = CustomFieldDataType.Asset,
                 DataKey = newAssetId,
                 TenantId = CurrentTenant.Id,
             });
@@ -488,7 +488,7 @@ namespace Am.AssetProperty
                 });
                 changeIds.Add(assetCustomFieldId);
 
-                if (item.DataType == DataType.固定样式 && item.CommonDataId != Guid.Empty)
+                if (item.DataType == DataType.Number && item.CommonDataId != Guid.Empty)
                 {
                     var unitDetailValues = (await _unitDetailValuesRepository.GetQueryableAsync()).FirstOrDefault(m => m.CustomFieldId == item.Id);
                     if (unitDetailValues != null)

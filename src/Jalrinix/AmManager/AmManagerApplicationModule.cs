@@ -39,6 +39,8 @@ namespace Jalrinix.AmManager
                 // The spreadsheet synchronizer is registered under this name as the default; other
                 // synchronizers can be selected by their own names.
                 options.SetDefaultSynchronizer("ExcelAssetDataSynchronizer", typeof(ExcelAssetDataSynchronizer));
+                options.Set("HttpClientAssetDataSynchronizer", typeof(HttpClientAssetDataSynchronizer));
+                options.Set("HttpClientDeriveAssetSynchronizer", typeof(HttpClientDeriveAssetSynchronizer));
             });
         }
     }

@@ -9,14 +9,9 @@ using AmManager.AssetProperty.Dto;
 using Jalrinix.AmManager.AssetReplacement;
 using Jalrinix.AmManager.DataSync;
 using Jalrinix.AmManager.DataSyncManager;
-using Jalrinix.AmManager.Permissions;
-using Jalrinix.TerminalManagement.AmManager;
 using Microsoft.AspNetCore.Authorization;
 using Microsoft.EntityFrameworkCore;
 using RootModel.Instance;
-using Tms.TerminalCertification;
-using Tms.TerminalCertification.Models;
-using Tms.TerminalCertification.Permissions;
 using Volo.Abp;
 using Volo.Abp.Application.Dtos;
 using Volo.Abp.DependencyInjection;
@@ -308,9 +303,9 @@ namespace Jalrinix.AmManager.AmAsset
                     for (int i = 1; i < item.Value.Count; i++)
                     {
                         var asset = item.Value[i];
-                        // New numbers start at the total asset count and increase with each
-                        // duplicate, e.g. with 10 assets the first two duplicates get 10 and 11.
-                        var code = _dataSyncStore.GeneratorCode(totalCount++, "1");
+                        // New numbers start after the total asset count and increase with each
+                        // duplicate, e.g. with 10 assets the first two duplicates get 11 and 12.
+                        var code = _dataSyncStore.GeneratorCode(++totalCount, "1");
                         asset.SetCode(code);
                         await _assetRepository.UpdateAsync(asset);
                     }

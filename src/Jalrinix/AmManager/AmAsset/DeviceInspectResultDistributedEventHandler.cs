@@ -22,7 +22,7 @@ namespace Jalrinix.AmManager.AmAsset
 {
     [Obsolete]
     public class DeviceInspectResultDistributedEventHandler :
-    IDistributedEventHandler<DeviceInspectResultEto>
+    IDistributedEventHandler<DeviceInspectResultEto>, ITransientDependency
     {
         public ILogger<DeviceInspectResultDistributedEventHandler> Logger { get; set; }
         private readonly IAssetCustomFieldRepository _customFieldRepository;

@@ -4,7 +4,6 @@ using System.Linq;
 using System.Threading.Tasks;
 using Volo.Abp.DependencyInjection;
 using Volo.Abp.EventBus.Distributed;
-using Volo.Abp.Authorization.Permissions;
 using Volo.Abp.Timing;
 using DataPipeline.Application.Contracts.Users;
 using Jalrinix.AmManager.AmAsset;

@@ -212,7 +212,7 @@ namespace Jalrinix.AmManager.DataSync
                             newAssetField.Add(assetField);
                         }
                         //判断单位
-                        if (fieldItem.DataType == Shared.DataType.Number)
+                        if (fieldItem.DataType == global::AmManager.Shared.DataType.Number)
                         {
                             //推送计量单位
                             var unitData = await synchronizer.GetUnitValutByCusRemoteAsync(fieldItem.Id);
@@ -474,11 +474,11 @@ namespace Jalrinix.AmManager.DataSync
                                 DataType = CustomFieldDataType.Asset,
                                 DataKey = assetPropertyId,
                                 TenantId = CurrentTenant.Id
-                            },
-                            true
+                            }
                         );
 
                         //读取派生自定义分组
+                        groups.Clear();
                         var groupsData = await synchronizer.GetInstanceGroupRemoteAsync(InstanceId);
                         foreach (var groupItem in groupsData)
                         {
@@ -492,8 +492,7 @@ namespace Jalrinix.AmManager.DataSync
                                 AssetId = assetPropertyId,
                                 TenantId = CurrentTenant.Id
                             });
-                            // The groups list is never cleared between iterations, so it holds
-                            // groups from every asset created so far.
+                            // The list is cleared for each asset, so it holds this asset's groups only.
                             groups.Add(assetGroup);
                         }
 
@@ -530,7 +529,7 @@ namespace Jalrinix.AmManager.DataSync
                             NewFields.Add(fieldId);
 
                             //判断是否有计量单位
-                            if (item.DataType == Shared.DataType.Number && item.CommonDataId != Guid.Empty)
+                            if (item.DataType == global::AmManager.Shared.DataType.Number && item.CommonDataId != Guid.Empty)
                             {
                                 //推送计量单位
                                 var unitData = await synchronizer.GetUnitValutByCusRemoteAsync(item.Id);
@@ -553,10 +552,7 @@ namespace Jalrinix.AmManager.DataSync
                             foreach (var gid in fileGroupsMapId)
                             {
                                 // Groups are matched by name through the instance group id, so the
-                                // first group in the list with that name wins. Because the list
-                                // also holds earlier assets' groups, a field of a later asset can
-                                // be linked to a group that belongs to an earlier asset, and
-                                // duplicate group names resolve to the first one.
+                                // first of this asset's groups with that name wins.
                                 var groupMap = groups.FirstOrDefault(m => m.Name == groupsData.FirstOrDefault(d => d.Id == gid)?.Name);
                                 if (groupMap != null)
                                 {

@@ -1,0 +1,7 @@
+namespace AmManager.BaseData.Dto
+{
+    public class CollectDataInput
+    {
+        public string FieldCode { get; set; }
+    }
+}

@@ -1,0 +1,11 @@
+using System;
+
+namespace Jalrinix.AmManager.BaseData.dto
+{
+    public class BIMBindingCreateDto
+    {
+        public Guid AssetId { get; set; }
+
+        public string BIMCode { get; set; }
+    }
+}

@@ -1,0 +1,7 @@
+namespace Jalrinix.AmManager.DataSync
+{
+    public enum AssetSyncResult
+    {
+        Success = 0
+    }
+}

@@ -1,0 +1,7 @@
+namespace Jalrinix.AmManager.DataSync
+{
+    public class InstanceBIMDto
+    {
+        public string BIMCode { get; set; }
+    }
+}

@@ -1,0 +1,7 @@
+namespace Jalrinix.AmManager.DataSync
+{
+    public class InstanceVersionDto
+    {
+        public string Version { get; set; }
+    }
+}
