@@ -158,10 +158,8 @@ namespace Volo.Abp.EventBus.Distributed
         private async Task DispatchAsync(Type eventType, object eventData)
         {
             var handled = await EventBus.EventHandlerInvoker.InvokeAsync(_serviceProvider, typeof(IDistributedEventHandler<>), eventType, eventData);
-            if (handled == 0)
-            {
-                _logger.LogInformation("Distributed event {EventName} sent to the other services: {EventData}", eventType.FullName, JsonSerializer.Serialize(eventData, eventType));
-            }
+            _logger.LogInformation(handled == 0 ? "Distributed event {EventName} sent to the other services: {EventData}" : "Distributed event {EventName} handled here: {EventData}",
+                eventType.FullName, JsonSerializer.Serialize(eventData, eventType));
         }
     }
 }

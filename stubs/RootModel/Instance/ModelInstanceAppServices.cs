@@ -57,10 +57,12 @@ namespace RootModel.Instance
     public class StandInModelInstanceCustomeFieldAppService : IModelInstanceCustomeFieldAppService, ITransientDependency
     {
         private readonly StandInData _data;
+        private readonly Volo.Abp.MultiTenancy.ICurrentTenant _currentTenant;
 
-        public StandInModelInstanceCustomeFieldAppService(StandInData data)
+        public StandInModelInstanceCustomeFieldAppService(StandInData data, Volo.Abp.MultiTenancy.ICurrentTenant currentTenant)
         {
             _data = data;
+            _currentTenant = currentTenant;
         }
 
         public Task<ListResultDto<ModelInstanceCustomFieldDto>> GetListAllAsync(Guid instanceId)
@@ -68,7 +70,7 @@ namespace RootModel.Instance
             var fields = _data.GetList<FieldRecord>("instanceFields")
                 .Where(x => x.InstanceId == instanceId)
                 .OrderBy(x => x.Sort)
-                .Select(x => x.ToDto())
+                .Select(x => x.ToDto(_currentTenant.Id))
                 .ToList();
             return Task.FromResult(new ListResultDto<ModelInstanceCustomFieldDto>(fields));
         }
@@ -83,11 +85,12 @@ namespace RootModel.Instance
         {
             public Guid InstanceId { get; set; }
 
-            public ModelInstanceCustomFieldDto ToDto()
+            /// <summary>A record without a tenant belongs to the calling tenant, as the instance service answers it.</summary>
+            public ModelInstanceCustomFieldDto ToDto(Guid? currentTenantId)
             {
                 return new ModelInstanceCustomFieldDto
                 {
-                    Id = Id, TenantId = TenantId, Name = Name, DataType = DataType, ListValue = ListValue,
+                    Id = Id, TenantId = TenantId ?? currentTenantId, Name = Name, DataType = DataType, ListValue = ListValue,
                     ListCategory = ListCategory, BaseType = BaseType, Unit = Unit, Sort = Sort,
                     CommonDataId = CommonDataId, Description = Description, DeviceStatuId = DeviceStatuId,
                     DeviceGroupId = DeviceGroupId, Validation = Validation, Editabled = Editabled,
