@@ -93,38 +93,6 @@ namespace Volo.Abp.MultiTenancy
 namespace Volo.Abp.Domain.Entities.Auditing
 {
     [Serializable]
-    public abstract class CreationAuditedEntity<TKey> : Entity<TKey>, IHasCreationTime
-    {
-        public virtual DateTime CreationTime { get; set; }
-
-        public virtual Guid? CreatorId { get; set; }
-
-        protected CreationAuditedEntity()
-        {
-        }
-
-        protected CreationAuditedEntity(TKey id) : base(id)
-        {
-        }
-    }
-
-    [Serializable]
-    public abstract class AuditedEntity<TKey> : CreationAuditedEntity<TKey>, IHasModificationTime
-    {
-        public virtual DateTime? LastModificationTime { get; set; }
-
-        public virtual Guid? LastModifierId { get; set; }
-
-        protected AuditedEntity()
-        {
-        }
-
-        protected AuditedEntity(TKey id) : base(id)
-        {
-        }
-    }
-
-    [Serializable]
     public abstract class CreationAuditedAggregateRoot<TKey> : AggregateRoot<TKey>, IHasCreationTime
     {
         public virtual DateTime CreationTime { get; set; }
