@@ -45,27 +45,23 @@ namespace Volo.Abp.Users
 
         Guid? Id { get; }
 
-        string UserName { get; }
-
         /// <summary>Signs the current async flow in as the given user (null signs out) until disposed.</summary>
-        IDisposable Change(Guid? id, string userName = null);
+        IDisposable Change(Guid? id);
     }
 
     [Dependency(TryRegister = true)]
     public class CurrentUser : ICurrentUser, ISingletonDependency
     {
-        private static readonly AsyncLocal<Tuple<Guid?, string>> Current = new AsyncLocal<Tuple<Guid?, string>>();
+        private static readonly AsyncLocal<Tuple<Guid?>> Current = new AsyncLocal<Tuple<Guid?>>();
 
         public bool IsAuthenticated => Id.HasValue;
 
         public Guid? Id => Current.Value?.Item1;
 
-        public string UserName => Current.Value?.Item2;
-
-        public IDisposable Change(Guid? id, string userName = null)
+        public IDisposable Change(Guid? id)
         {
             var parent = Current.Value;
-            Current.Value = Tuple.Create(id, userName);
+            Current.Value = Tuple.Create(id);
             return new DisposeAction(() => Current.Value = parent);
         }
     }

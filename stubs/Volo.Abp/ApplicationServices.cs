@@ -29,6 +29,8 @@ namespace Volo.Abp.Linq
     public interface IAsyncQueryableExecuter
     {
         Task<List<T>> ToListAsync<T>(IQueryable<T> queryable, CancellationToken cancellationToken = default);
+
+        Task<int> CountAsync<T>(IQueryable<T> queryable, CancellationToken cancellationToken = default);
     }
 
     public class AsyncQueryableExecuter : IAsyncQueryableExecuter, ISingletonDependency
@@ -38,6 +40,13 @@ namespace Volo.Abp.Linq
             return queryable.Provider is Microsoft.EntityFrameworkCore.Query.IAsyncQueryProvider
                 ? EntityFrameworkQueryableExtensions.ToListAsync(queryable, cancellationToken)
                 : Task.FromResult(queryable.ToList());
+        }
+
+        public Task<int> CountAsync<T>(IQueryable<T> queryable, CancellationToken cancellationToken = default)
+        {
+            return queryable.Provider is Microsoft.EntityFrameworkCore.Query.IAsyncQueryProvider
+                ? EntityFrameworkQueryableExtensions.CountAsync(queryable, cancellationToken)
+                : Task.FromResult(queryable.Count());
         }
     }
 }
@@ -131,7 +140,7 @@ namespace Volo.Abp.Application.Services
         public virtual async Task<PagedResultDto<TEntityDto>> GetListAsync(TGetListInput input)
         {
             var query = await CreateFilteredQueryAsync(input);
-            var totalCount = await AsyncExecuter.ToListAsync(query.Select(x => 1)).ContinueWith(t => t.Result.Count);
+            var totalCount = await AsyncExecuter.CountAsync(query);
             query = ApplyPaging(ApplySorting(query, input), input);
             var entities = await AsyncExecuter.ToListAsync(query);
             return new PagedResultDto<TEntityDto>(totalCount, entities.Select(MapToGetOutputDto).ToList());

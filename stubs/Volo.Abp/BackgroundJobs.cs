@@ -70,7 +70,7 @@ namespace Volo.Abp.BackgroundJobs
             _logger = logger;
         }
 
-        public Task<string> EnqueueAsync<TArgs>(TArgs args, BackgroundJobPriority priority = BackgroundJobPriority.Normal, TimeSpan? delay = null)
+        public async Task<string> EnqueueAsync<TArgs>(TArgs args, BackgroundJobPriority priority = BackgroundJobPriority.Normal, TimeSpan? delay = null)
         {
             var jobType = _serviceProvider.GetRequiredService<IOptions<AbpBackgroundJobOptions>>().Value.Jobs
                 .FirstOrDefault(t => typeof(IBackgroundJob<TArgs>).IsAssignableFrom(t) || typeof(IAsyncBackgroundJob<TArgs>).IsAssignableFrom(t))
@@ -79,9 +79,12 @@ namespace Volo.Abp.BackgroundJobs
             if (_unitOfWorkManager.Current != null)
             {
                 _unitOfWorkManager.Current.OnCompleted(() => RunAsync(jobType, jobId, args));
-                return Task.FromResult(jobId);
             }
-            return RunAsync(jobType, jobId, args).ContinueWith(_ => jobId);
+            else
+            {
+                await RunAsync(jobType, jobId, args);
+            }
+            return jobId;
         }
 
         private async Task RunAsync<TArgs>(Type jobType, string jobId, TArgs args)

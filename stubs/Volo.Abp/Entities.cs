@@ -7,7 +7,6 @@ namespace Volo.Abp.Domain.Entities
 {
     public interface IEntity
     {
-        object[] GetKeys();
     }
 
     public interface IEntity<TKey> : IEntity
@@ -18,7 +17,6 @@ namespace Volo.Abp.Domain.Entities
     [Serializable]
     public abstract class Entity : IEntity
     {
-        public abstract object[] GetKeys();
     }
 
     [Serializable]
@@ -33,11 +31,6 @@ namespace Volo.Abp.Domain.Entities
         protected Entity(TKey id)
         {
             Id = id;
-        }
-
-        public override object[] GetKeys()
-        {
-            return new object[] { Id };
         }
     }
 

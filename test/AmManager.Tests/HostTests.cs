@@ -107,7 +107,7 @@ namespace Jalrinix.AmManager.Tests
         [Fact]
         public async Task An_order_changed_event_posted_to_the_broker_reaches_its_handler()
         {
-            var recordId = await InTenantAsync(async sp =>
+            await InTenantAsync(async sp =>
             {
                 var asset = await sp.GetRequiredService<IRepository<AM.AssetManager.Asset, Guid>>()
                     .InsertAsync(new AM.AssetManager.Asset(Guid.NewGuid(), AmManagerTestBase.TenantId) { Name = "Pump", Code = "P-1" }, autoSave: true);
