@@ -125,8 +125,18 @@ namespace Volo.Abp.EntityFrameworkCore
         private static readonly MethodInfo ConfigureTenantFilterMethod = typeof(AbpDbContext<TDbContext>)
             .GetMethod(nameof(ConfigureTenantFilter), BindingFlags.Instance | BindingFlags.NonPublic);
 
+        // Entities in the order they were added, so rows saved together get creation times in that order.
+        private readonly Dictionary<object, int> _addedOrder = new Dictionary<object, int>(ReferenceEqualityComparer.Instance);
+
         protected AbpDbContext(DbContextOptions<TDbContext> options) : base(options)
         {
+            ChangeTracker.Tracked += (_, e) =>
+            {
+                if (e.Entry.State == EntityState.Added)
+                {
+                    _addedOrder.TryAdd(e.Entry.Entity, _addedOrder.Count);
+                }
+            };
         }
 
         public IServiceProvider ServiceProvider { get; set; }
@@ -171,11 +181,12 @@ namespace Volo.Abp.EntityFrameworkCore
         {
             var now = ServiceProvider?.GetService<IClock>()?.Now ?? DateTime.Now;
             var changed = new List<object>();
-            foreach (var entry in ChangeTracker.Entries().ToList())
+            foreach (var entry in ChangeTracker.Entries().OrderBy(e => _addedOrder.GetValueOrDefault(e.Entity, -1)).ToList())
             {
                 if (entry.State == EntityState.Added && entry.Entity is IHasCreationTime && entry.Property(nameof(IHasCreationTime.CreationTime)).CurrentValue is DateTime time && time == default)
                 {
                     entry.Property(nameof(IHasCreationTime.CreationTime)).CurrentValue = now;
+                    now = now.AddTicks(1);
                 }
                 if (entry.State == EntityState.Modified && entry.Entity is IHasModificationTime modified)
                 {
@@ -186,6 +197,7 @@ namespace Volo.Abp.EntityFrameworkCore
                     changed.Add(entry.Entity);
                 }
             }
+            _addedOrder.Clear();
             return changed;
         }
 

@@ -155,6 +155,22 @@ namespace Jalrinix.AmManager.Tests
         }
 
         [Fact]
+        public async Task A_copied_list_field_keeps_its_category_and_options()
+        {
+            var src = await New("K");
+            var list = Field(src.Id, L, "RunState");
+            list.ListValue = "运行,停机";
+            await Add(list, Ver(src.Id, "v1"));
+            var copy = await Svc(s => s.CopyAssetAsync(src.Id));
+            var field = Assert.Single(await All<AssetCustomField>(), x => x.AssetId == copy.Id);
+            Assert.Equal(("RunState", "运行,停机"), (field.ListCategory, field.ListValue));
+            var found = await Svc(s => s.PostAllAssetProperty(new() { BaseDataFilters = { new() { ListCategory = "RunState" } } }));
+            Assert.Equal(new[] { copy.Id, src.Id }.OrderBy(x => x), found.Items.Select(x => x.Id).OrderBy(x => x));
+            var category = Assert.Single((await Svc(s => s.GetAssetCustomDataListCategoriesAsync())).Items);
+            Assert.Equal(("运行状态", "RunState"), (category.Name, category.Value));
+        }
+
+        [Fact]
         public async Task List_categories_are_named_from_the_dictionary()
         {
             var a = await New("A");

@@ -4,8 +4,13 @@ using System.Linq;
 using System.Linq.Expressions;
 using System.Threading.Tasks;
 using AM.AssetManager;
+using Am.AssetProperty.Dto;
 using AmManager.BaseData;
+using Jalrinix.AmManager.AmAsset;
 using Jalrinix.AmManager.AssetProperty;
+using Jalrinix.AmManager.BaseData;
+using Jalrinix.AmManager.BaseData.dto;
+using Jalrinix.AmManager.DataRemote;
 using Jalrinix.AmManager.DataSync;
 using Jalrinix.AmManager.DataSyncManager;
 using Microsoft.Extensions.DependencyInjection;
@@ -121,7 +126,7 @@ namespace Jalrinix.AmManager.Tests
             await DeriveAsync(3);
             var assets = await AssetsAsync();
             await InsertAsync(new BIMBindingAsset(Guid.NewGuid()) { TenantId = TenantId, AssetId = assets[0].Id, BIMCode = "OLD", IsInherit = true });
-            await InsertAsync(new BIMBindingAsset(Guid.NewGuid()) { TenantId = TenantId, AssetId = assets[1].Id, BIMCode = "OWN" });
+            await InsertAsync(new BIMBindingAsset(Guid.NewGuid()) { TenantId = TenantId, AssetId = assets[1].Id, BIMCode = "OWN", IsInherit = false });
 
             await CallAsync<IDeriveAssetService, AssetSyncResult>(s => s.SyncAssetBIM(new BatchSyncInstanceInput { InstanceId = Chiller }));
 
@@ -130,6 +135,40 @@ namespace Jalrinix.AmManager.Tests
             var ex = await Assert.ThrowsAsync<UserFriendlyException>(() => CallAsync<IDeriveAssetService, AssetSyncResult>(s =>
                 s.SyncAssetBIM(new BatchSyncInstanceInput { InstanceId = Guid.Parse("22222222-0000-0000-0000-000000000002") })));
             Assert.Equal("此运行模型没有BIM编码！", ex.Message);
+        }
+
+        [Fact]
+        public async Task Bindings_made_by_the_sync_follow_the_instance_until_set_by_hand()
+        {
+            await DeriveAsync(3);
+            var assets = await AssetsAsync();
+            Task Sync() => CallAsync<IDeriveAssetService, AssetSyncResult>(s => s.SyncAssetBIM(new BatchSyncInstanceInput { InstanceId = Chiller }));
+            await Sync();
+            var hand = (await ListAsync<BIMBindingAsset>(b => b.AssetId == assets[0].Id)).Single();
+            await CallAsync<IBIMBindingService, BIMBindingAssetDto>(s => s.UpdateAsync(hand.Id, new BIMBindingUpdateDto { BIMCode = "BIM-HAND" }));
+            // The instance's code was another one when the other two bindings were made.
+            await EditAsync<BIMBindingAsset>(b => b.AssetId == assets[1].Id, b => b.BIMCode = "BIM-CH-000");
+            await EditAsync<BIMBindingAsset>(b => b.AssetId == assets[2].Id, b => b.BIMCode = "BIM-CH-000");
+
+            await Sync();
+
+            var bindings = await ListAsync<BIMBindingAsset>(b => true);
+            Assert.Equal(new[] { "BIM-HAND", "BIM-CH-001", "BIM-CH-001" }, assets.Select(a => bindings.Single(b => b.AssetId == a.Id).BIMCode));
+        }
+
+        [Fact]
+        public async Task Rows_derived_together_keep_their_order_in_the_field_view_and_the_code_reset()
+        {
+            await DeriveAsync(10);
+            await CallAsync<IAssetAppService>(s => s.ResetCodeAsync());
+
+            var assets = await AssetsAsync();
+            Assert.Equal(Enumerable.Range(1, 10).Select(i => "冷水机组#" + i), assets.Select(a => a.Name));
+            foreach (var a in assets)
+            {
+                var fields = await CallAsync<IDataRemoteService, List<AssetCustomFieldDto>>(s => s.GetAllRootestFieldIdRemoteByAssetId(a.Id));
+                Assert.Equal(new[] { "出水温度", "品牌", "运行状态" }, fields.Select(f => f.Name));
+            }
         }
 
         [Fact]

@@ -227,6 +227,19 @@ namespace Jalrinix.AmManager.Tests
             Assert.Single(await Reminds(reminded));
         }
 
+        [Fact]
+        public async Task The_checker_does_not_remind_an_asset_whose_replacement_is_under_way()
+        {
+            var asset = await AssetAsync("O", false, Now.AddDays(10), Prop);
+            var remind = (await Reminds(asset))[0].Id;
+            await CallAsync<IAssetReplacementRemindAppService>(s => s.CreateOrderAsync(new CreateAssetReplacementOrderDto
+            { AssetId = asset, RemindId = remind, OrderTitle = "换", OrderCode = "WO-0003", OrderState = "待处理", OrderHandler = User1 }));
+
+            await Settings("30", "4");
+
+            Assert.Equal(new[] { 已派单 }, (await Reminds(asset)).Select(x => x.State));
+        }
+
         private class Sink : ILoggerProvider, ILogger
         {
             public readonly ConcurrentQueue<string> Lines = new();

@@ -481,6 +481,8 @@ namespace Am.AssetProperty
                     Editabled = item.Editabled,
                     IsBanSync = item.IsBanSync,
                     Value = item.Value,
+                    ListCategory = item.ListCategory,
+                    ListValue = item.ListValue,
                     InstanceCustomFieldId = item.InstanceCustomFieldId,
                     RootestFieldId = item.RootestFieldId,
                     AssetId = newAssetId

@@ -20,6 +20,7 @@ namespace Jalrinix.AmManager.BackGroundJobs
 
         private readonly IAssetRepository _assetRepository;
         private readonly IAssetReplacementRemindRepository _remindRepository;
+        private readonly IAssetReplacementRecordRepository _recordRepository;
         private readonly IAssetReplacementRemindManager _remindManager;
         private readonly ICurrentTenant _currentTenant;
         private readonly ISettingManager _settingManager;
@@ -28,6 +29,7 @@ namespace Jalrinix.AmManager.BackGroundJobs
         public AssetReplacementCheckerBackgroundJob(
             IAssetRepository assetRepository,
             IAssetReplacementRemindRepository remindRepository,
+            IAssetReplacementRecordRepository recordRepository,
             IAssetReplacementRemindManager remindManager,
             ICurrentTenant currentTenant,
             ISettingManager settingManager,
@@ -35,6 +37,7 @@ namespace Jalrinix.AmManager.BackGroundJobs
         {
             _assetRepository = assetRepository;
             _remindRepository = remindRepository;
+            _recordRepository = recordRepository;
             _remindManager = remindManager;
             _currentTenant = currentTenant;
             _settingManager = settingManager;
@@ -56,7 +59,9 @@ namespace Jalrinix.AmManager.BackGroundJobs
                 var assets = await _assetRepository.GetListAsync(x => x.ExpireDate.HasValue && x.ExpireDate.Value <= limit);
                 foreach (var asset in assets)
                 {
-                    if ((await _remindRepository.GetListByAssetAsync(asset.Id)).Any())
+                    // An asset with outstanding reminders or a replacement under way is not reminded again.
+                    if ((await _remindRepository.GetListByAssetAsync(asset.Id)).Any()
+                        || await _recordRepository.FindReplacementingByAssetAsync(asset.Id) != null)
                     {
                         continue;
                     }

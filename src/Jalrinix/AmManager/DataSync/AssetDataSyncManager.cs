@@ -623,7 +623,7 @@ namespace Jalrinix.AmManager.DataSync
                     else
                     {
                         // Assets with no binding at all get a new one carrying the instance's
-                        // code, and no inherit flag is set on it here.
+                        // code; it inherits (IsInherit starts true) until its code is set by hand.
                         await _bIMBindingAssetsService.InsertAsync(new BIMBindingAsset(Guid.NewGuid())
                         {
                             AssetId = item.Id,

@@ -17,9 +17,9 @@ namespace Jalrinix.AmManager.DataSync
         public string BIMCode { get; set; }
 
         /// <summary>
-        /// 随模型实例的BIM编码同步
+        /// 随模型实例的BIM编码同步（手动设置编码前为true）
         /// </summary>
-        public bool IsInherit { get; set; }
+        public bool IsInherit { get; set; } = true;
 
         /// <summary>
         /// AssetId as text (the Excel column), so an exported file imports again; not stored.
