@@ -103,6 +103,8 @@ namespace Jalrinix.AmManager.Tests
             Assert.Equal(DateTime.Now.AddMonths(6).Date, row.ExpireDate?.Date);
             var d = await Svc(s => s.GetAssetPropertyById(a.Id));
             Assert.Equal("A2 keep new", string.Join(" ", d.Tags.OrderBy(t => t).Prepend(d.Name)));
+            await Do(s => s.EditAssetPropertyAsync(new() { Id = a.Id, Name = "A2", Tags = null }));
+            Assert.Empty((await Find(a.Id)).Tags);
         }
 
         [Fact]
@@ -136,14 +138,16 @@ namespace Jalrinix.AmManager.Tests
         public async Task Copy_names_and_carries_fields_groups_limits_version()
         {
             var src = await New("K", x => x.FromModelInstanceId = Inst, "t");
+            await New("1000002");
             var num = Field(src.Id, 0);
             var txt = Field(src.Id, DataType.Collect);
             var g1 = Group(src.Id, "g1");
             var g2 = Group(src.Id, "g2");
             await Add(num, txt, g1, g2, Link(num, g1), Link(txt, g2), new UnitDetailValue(Guid.NewGuid()) { CustomFieldId = num.Id, MaxLimit = 80 }, Ver(src.Id, "v2"));
             var copy = await Svc(s => s.CopyAssetAsync(src.Id));
-            Assert.Equal("K-副本", copy.Name);
+            Assert.Equal(("K-副本", "1000003"), (copy.Name, copy.Code));
             Assert.Equal("K-副本(1)", (await Svc(s => s.CopyAssetAsync(src.Id))).Name);
+            Assert.Equal("N-副本", (await Svc(async s => await s.CopyAssetAsync((await New("N")).Id))).Name);
             Assert.Equal("t", copy.Tags.Single());
             var fields = (await All<AssetCustomField>()).Where(x => x.AssetId == copy.Id).ToList();
             var groups = (await All<AssetCustomFieldGroup>()).Where(x => x.AssetId == copy.Id).ToList();

@@ -127,19 +127,23 @@ namespace Jalrinix.AmManager.Tests
         {
             await AssetAsync("A");
             await AssetAsync("A");
+            var parent = await AssetAsync("P");
+            var child = await AssetAsync("C", a => a.ParentCode = "P");
             await App(s => s.ResetCodeAsync());
-            Assert.Equal("1000001,1000002", Codes(await ListAsync<Asset>()));
+            var assets = await ListAsync<Asset>();
+            Assert.Equal("1000001,1000002,1000003,1000004", Codes(assets));
+            Assert.Equal(assets.Single(x => x.Id == parent.Id).Code, assets.Single(x => x.Id == child.Id).ParentCode);
         }
 
         [Fact]
         public async Task Reset_only_repeated_codes()
         {
-            foreach (var code in "1000001,1000002,1000002,1000004".Split(','))
+            foreach (var code in "1000001,1000002,1000002,1000004,1000006".Split(','))
             {
                 await AssetAsync(code);
             }
             await App(s => s.ResetCodeOnlyRepeateAsync());
-            Assert.Equal("1000001,1000002,1000004,1000005", Codes(await ListAsync<Asset>()));
+            Assert.Equal("1000001,1000002,1000004,1000006,1000007", Codes(await ListAsync<Asset>()));
         }
 
         [Fact]

@@ -184,6 +184,8 @@ namespace Jalrinix.AmManager.Tests
 
             await CollectServiceAsync(s => s.DeleteAsync(row.Id));
             Assert.Equal(0, (await CollectServiceAsync(s => s.GetListAsync(new()))).TotalCount);
+            await Collect("测试（务必删除）", "T2");
+            Assert.Null(await CollectServiceAsync(s => s.GetAssetByTagIdAsync("T2")));
         }
 
         [Fact]

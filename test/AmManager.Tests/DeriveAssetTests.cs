@@ -111,6 +111,8 @@ namespace Jalrinix.AmManager.Tests
             await EditAsync<AssetCustomField>(f => f.AssetId == id && f.Name == "品牌", f => { f.IsBanSync = true; f.Value = "海尔"; });
             await InsertAsync(new AssetCustomField(Guid.NewGuid()) { TenantId = TenantId, AssetId = id, Name = "旧字段", InstanceCustomFieldId = Guid.NewGuid() });
             await InsertAsync(new AssetCustomField(Guid.NewGuid()) { TenantId = TenantId, AssetId = id, Name = "自建" });
+            await InsertAsync(new AssetCustomFieldGroup(Guid.NewGuid()) { TenantId = TenantId, AssetId = id, Name = "旧分组", InstanceCustomGroupId = Guid.NewGuid() });
+            await WithUnitOfWorkAsync(sp => sp.GetRequiredService<IRepository<AssetCustomFieldGroup>>().DeleteAsync(g => g.AssetId == id && g.Name == "基本信息"));
             await EditAsync<AssetVersion>(v => v.DataKey == id, v => v.Version = "v2");
 
             await CallAsync<IDeriveAssetService, AssetSyncResult>(s => s.BatchSyncAssetByInstanRemoteAsync(new BatchSyncInstanceInput { InstanceId = Chiller }));
@@ -118,6 +120,7 @@ namespace Jalrinix.AmManager.Tests
             var fields = await FieldsAsync(id);
             Assert.Equal(new[] { "出水温度", "品牌", "自建", "运行状态" }.OrderBy(n => n), fields.Keys.OrderBy(n => n));
             Assert.Equal("海尔", fields["品牌"].Value);
+            Assert.Equal(new[] { "基本信息", "运行参数" }.OrderBy(n => n), (await ListAsync<AssetCustomFieldGroup>(g => g.AssetId == id)).Select(g => g.Name).OrderBy(n => n));
         }
 
         [Fact]
@@ -188,7 +191,7 @@ namespace Jalrinix.AmManager.Tests
         }
 
         [Fact]
-        public async Task Names_count_the_instance_assets_and_codes_count_all_assets()
+        public async Task Names_and_codes_follow_the_count_or_the_highest_number_in_use()
         {
             await InsertAsync(new Asset(Guid.NewGuid(), TenantId) { Name = "其他", Code = "X" });
 
@@ -197,6 +200,17 @@ namespace Jalrinix.AmManager.Tests
 
             Assert.Equal(new[] { "1000002 冷水机组#1", "1000003 冷水机组#2", "1000004 冷水机组#3" },
                 (await AssetsAsync()).Select(a => a.Code + " " + a.Name));
+            await WithUnitOfWorkAsync(sp => sp.GetRequiredService<IRepository<Asset>>().DeleteAsync(a => a.Code == "1000002"));
+            await DeriveAsync(1);
+            var last = (await AssetsAsync()).Last();
+            Assert.Equal("1000005 冷水机组#4", last.Code + " " + last.Name);
+        }
+
+        [Fact]
+        public async Task A_failed_inline_derive_is_reported()
+        {
+            await Assert.ThrowsAnyAsync<Exception>(() => CallAsync<IDeriveAssetService, AssetSyncResult>(s =>
+                s.DeriveAssetRemoteAsync(new SyncInstanceOfAssetInput { InstanceId = Guid.NewGuid(), Count = 1 })));
         }
     }
 }

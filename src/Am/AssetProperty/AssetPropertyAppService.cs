@@ -295,7 +295,7 @@ namespace Am.AssetProperty
                 assetData.Tags.Clear();
             }
             assetData.Tags.RemoveAll(x => input.Tags.Contains(x.Text) == false);
-            foreach (var tag in input.Tags)
+            foreach (var tag in input.Tags ?? new List<string>())
             {
                 assetData.AddTag(tag);
             }
@@ -407,9 +407,11 @@ namespace Am.AssetProperty
             var fieldGroupDetails = (await _assetCustomFieldGroupDetailRepository.GetQueryableAsync()).Include(m => m.Field).Include(m => m.Group).Where(m => fields.Select(x => x.Id).Contains(m.FieldId)).ToList();
             var newAssetId = GuidGenerator.Create();
             var copyNum = (await _assetsPropertyRepository.GetQueryableAsync()).Count(m => m.FromModelInstanceId == copyData.FromModelInstanceId) + 1;
+            // The code's number also passes the highest code number in use, so the copy's code is new.
+            var codeNum = Math.Max(copyNum, _dataSyncStore.GetMaxNumber((await _assetsPropertyRepository.GetQueryableAsync()).Select(x => x.Code).ToList(), "1") + 1);
             var addData = new Asset(newAssetId, CurrentTenant.Id)
             {
-                Code = _dataSyncStore.GeneratorCode(copyNum, "1"),
+                Code = _dataSyncStore.GeneratorCode(codeNum, "1"),
                 Name = await GetCopyName(copyData.Name, copyData.FromModelInstanceId ?? Guid.Empty),
                 LbmId = copyData.LbmId,
                 Description = copyData.Description,
@@ -439,7 +441,7 @@ namespace Am.AssetProperty
 
             await _assetVersionRepository.InsertAsync(new AssetVersion(GuidGenerator.Create())
             {
-                Version = info.Version,
+                Version = info?.Version,
                 DataType = CustomFieldDataType.Asset,
                 DataKey = newAssetId,
                 TenantId = CurrentTenant.Id,
@@ -531,7 +533,7 @@ namespace Am.AssetProperty
         private async Task<string> GetCopyName(string name, Guid instanceId)
         {
             var result = "";
-            var copyNum = (await _assetsPropertyRepository.GetQueryableAsync()).Where(m => m.FromModelInstanceId == instanceId).Where(m => m.Name.Contains(name)).Count();
+            var copyNum = (await _assetsPropertyRepository.GetQueryableAsync()).Where(m => (m.FromModelInstanceId ?? Guid.Empty) == instanceId).Where(m => m.Name.Contains(name)).Count();
             if (copyNum == 1)
             {
                 result = name + "-副本";

@@ -286,9 +286,8 @@ namespace Am.AssetProperty
         /// <returns></returns>
         async public Task<AssetCustomFieldDto> CopyAssetField(FieldInputId input)
         {
-            // If the Id is unknown, fieldData is null, and the name and property reads below
-            // throw.
-            var fieldData = await _assetCustomFieldRepository.FirstOrDefaultAsync(m => m.Id == input.Field);
+            // An unknown Id throws the entity-not-found error.
+            var fieldData = await _assetCustomFieldRepository.GetAsync(input.Field);
             var newFieldID = GuidGenerator.Create();
             var dto = await _assetCustomFieldRepository.InsertAsync(new AssetCustomField(newFieldID)
             {
@@ -361,6 +360,12 @@ namespace Am.AssetProperty
             if (count > 1)
             {
                 copyName = name + string.Format("-副本({0})", count - 1);
+            }
+            // A name that another field already has, e.g. after an earlier copy was deleted, takes
+            // the next number.
+            while (AsyncHelper.RunSync(() => _assetCustomFieldRepository.GetQueryableAsync()).Any(m => m.AssetId == assetId && m.Name == copyName))
+            {
+                copyName = name + string.Format("-副本({0})", count++);
             }
             return copyName;
         }

@@ -51,11 +51,6 @@ namespace Am.AssetProperty.Dto
         /// <summary>
         /// The asset's tags after the edit.
         /// </summary>
-        public List<string> Tags
-        {
-            get { return _tags; }
-            set { _tags = value ?? new List<string>(); }
-        }
-        private List<string> _tags = new List<string>();
+        public List<string> Tags { get; set; }
     }
 }

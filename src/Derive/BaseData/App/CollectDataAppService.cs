@@ -119,9 +119,9 @@ namespace Derive.BaseData.App
         public async Task<AssetDto> GetAssetByTagIdAsync(string tagId)
         {
             var commonTag = await _collectDataRepository.FirstOrDefaultAsync(x => x.CommonTag == tagId);
-            if (commonTag!=null&&!commonTag.FieldCode.IsNullOrEmpty())
+            if (commonTag!=null&&Guid.TryParse(commonTag.FieldCode, out var fieldId))
             {
-                var customField = await _assetCustomFields.FindAsync(Guid.Parse(commonTag.FieldCode));
+                var customField = await _assetCustomFields.FindAsync(fieldId);
                 if (customField!=null)
                 {
                     var asset = await _assetRepository.FindAsync(customField.AssetId);

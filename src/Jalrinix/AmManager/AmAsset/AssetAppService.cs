@@ -274,13 +274,20 @@ namespace Jalrinix.AmManager.AmAsset
                 return;
             }
             var assets = await _assetRepository.GetListAllAsync();
+            // Old code to new code, so that children's parent codes follow their parents.
+            var newCodes = new Dictionary<string, string>();
             for (int i = 0; i < assets.Count; i++)
             {
                 var asset = assets[i];
                 // Codes follow list order starting at 1, e.g. the third asset gets the code
                 // generated for 3, so every asset may receive a new code.
                 var code = _dataSyncStore.GeneratorCode(i + 1, "1");
+                newCodes.TryAdd(asset.Code ?? "", code);
                 asset.SetCode(code);
+            }
+            foreach (var asset in assets.Where(x => x.ParentCode != null && newCodes.ContainsKey(x.ParentCode)))
+            {
+                asset.ParentCode = newCodes[asset.ParentCode];
             }
             await _assetRepository.UpdateManyAsync(assets, autoSave: true);
         }
@@ -293,7 +300,7 @@ namespace Jalrinix.AmManager.AmAsset
                 return;
             }
             var assets = await _assetRepository.GetListAllAsync();
-            int totalCount = assets.Count;
+            long totalCount = Math.Max(assets.Count, _dataSyncStore.GetMaxNumber(assets.Select(x => x.Code), "1"));
             // Groups by current code; the first asset in each group keeps its code.
             var repeatAssetGroups = assets.GroupBy(x => x.Code).ToDictionary(x => x.Key, x => x.ToList());
             foreach (var item in repeatAssetGroups)
@@ -303,8 +310,9 @@ namespace Jalrinix.AmManager.AmAsset
                     for (int i = 1; i < item.Value.Count; i++)
                     {
                         var asset = item.Value[i];
-                        // New numbers start after the total asset count and increase with each
-                        // duplicate, e.g. with 10 assets the first two duplicates get 11 and 12.
+                        // New numbers start after the total asset count, or after the highest code
+                        // number in use when that is higher, and increase with each duplicate, e.g.
+                        // with 10 assets numbered up to 10 the first two duplicates get 11 and 12.
                         var code = _dataSyncStore.GeneratorCode(++totalCount, "1");
                         asset.SetCode(code);
                         await _assetRepository.UpdateAsync(asset);

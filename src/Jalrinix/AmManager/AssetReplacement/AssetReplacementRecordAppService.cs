@@ -93,8 +93,6 @@ namespace Jalrinix.AmManager.AssetReplacement
                 // one only has its plan start time moved.
                 if (!order.Started)
                 {
-                    // Publish uses the code from the input, while the started-order branch below
-                    // uses the code stored on the record.
                     await _orderAppService.PublishAsync(new PublishOrderDto()
                     {
                         Code = input.Code,
@@ -106,7 +104,7 @@ namespace Jalrinix.AmManager.AssetReplacement
                 {
                     await _orderAppService.UpdateOrderPlanStartTimeAsync(new UpdateOrderPlanStartTimeDto()
                     {
-                        Code=record.OrderCode,
+                        Code=input.Code,
                         PlanStartTime = input.PlanStartTime,
                         Remark = input.Remark
                     });

@@ -58,9 +58,11 @@ namespace Jalrinix.AmManager.AssetReplacement
         [Authorize("AmManager.AssetReplacement.ReplacementManagement.CreateOrder")]
         public async Task CreateOrderAsync(CreateAssetReplacementOrderDto input)
         {
-            // If no user matches the handler id, handler is null and building the display string
-            // below throws.
             var handler = await UserAppService.FindByIdAsync(input.OrderHandler);
+            if (handler == null)
+            {
+                throw new UserFriendlyException("找不到工单处理人！");
+            }
             await _assetReplacementRemindManager.CreateOrderAsync(
                 input.AssetId,
                 input.RemindId,

@@ -36,9 +36,8 @@ namespace Jalrinix.AmManager.BaseData
             // null id creates a new group in the current tenant.
             if (input.DeviceGroupId != null)
             {
-                // If no group has this id, data is null and the next line throws a
-                // NullReferenceException rather than a friendly error.
-                var data = (await this._deviceGroupStatusesService.GetQueryableAsync()).FirstOrDefault(m => m.Id == input.DeviceGroupId);
+                // An unknown id throws the entity-not-found error.
+                var data = await this._deviceGroupStatusesService.GetAsync(input.DeviceGroupId.Value);
                 data.DeviceGroupName = input.DeviceGroupName;
                 await this._deviceGroupStatusesService.UpdateAsync(data);
             }

@@ -344,7 +344,7 @@ namespace Jalrinix.AmManager.DataSync
                     // on the asset are kept.
                     var assetGroupsC = assetGroups.Where(m => m.InstanceCustomGroupId.HasValue).ToList();
                     //判断派生实例是否有删除，有删除则根据实例id统一删除
-                    if (assetGroupsC.Count() > instanceGroup.Count())
+                    if (assetGroupsC.Any(m => instanceGroup.All(g => g.Id != m.InstanceCustomGroupId)))
                     {
                         foreach (var item in assetGroupsC)
                         {
@@ -424,9 +424,11 @@ namespace Jalrinix.AmManager.DataSync
                 using (var scope = ServiceProvider.CreateScope())
                 {
                     var synchronizer = scope.ServiceProvider.GetRequiredService(Options.Get(synchronizerName)) as IDeriveAssetSynchronizer;
-                    // The total asset count is taken once, so with 40 assets and a count of 3 the
-                    // codes are generated from 41, 42 and 43.
+                    // The total asset count, or the highest code number in use when that is higher, is
+                    // taken once, so with 40 assets and a count of 3 the codes are generated from 41, 42
+                    // and 43.
                     long totalCount = await _assetsPropertyRepository.GetCountAsync();//计算count是为了===》属性编码，名称 的后辍派生起始值
+                    totalCount = Math.Max(totalCount, _dataSyncStore.GetMaxNumber((await _assetsPropertyRepository.GetQueryableAsync()).Select(x => x.Code).ToList(), "1"));
                     List<AssetCustomFieldGroup> groups = new List<AssetCustomFieldGroup>();
                     var fields = await synchronizer.GetInstanceFieldRemoteAsync(InstanceId);
                     // Field to group details are loaded once and reused for each derived asset,
@@ -437,8 +439,10 @@ namespace Jalrinix.AmManager.DataSync
                         InstanceDto instanceData = await synchronizer.GetInstanceRemoteAsync(InstanceId);
                         var assetPropertyId = base.GuidGenerator.Create();
                         // Name suffixes continue from the assets already derived from this
-                        // instance; with 5 existing assets and i = 0 the name becomes "Name#6".
-                        int assetNum = (await _assetsPropertyRepository.CountAsync(x => x.FromModelInstanceId.HasValue && x.FromModelInstanceId.Value == instanceData.Id)) + i + 1;
+                        // instance, or from the highest suffix in use when that is higher; with 5
+                        // existing assets up to "Name#5" and i = 0 the name becomes "Name#6".
+                        var instanceAssetNames = (await _assetsPropertyRepository.GetQueryableAsync()).Where(x => x.FromModelInstanceId.HasValue && x.FromModelInstanceId.Value == instanceData.Id).Select(x => x.Name).ToList();
+                        int assetNum = (int)Math.Max(instanceAssetNames.Count, _dataSyncStore.GetMaxNumber(instanceAssetNames, instanceData.Name + "#")) + i + 1;
                         Logger.LogInformation("派生資產：写入资产数据");
                         await _assetsPropertyRepository.InsertAsync(new Asset(assetPropertyId, CurrentTenant.Id)
                         {
@@ -579,9 +583,10 @@ namespace Jalrinix.AmManager.DataSync
             }
             catch (Exception ex)
             {
-                // Exceptions are logged and not rethrown, so a failure in the middle of a batch
-                // leaves the assets already created and gives the caller no error.
+                // Exceptions are logged and rethrown, so the caller's unit of work keeps none of the
+                // batch and the caller sees the error.
                 Logger.LogException(ex);
+                throw;
             }
         }
 

@@ -1,3 +1,4 @@
+using System.Linq;
 using Volo.Abp.DependencyInjection;
 
 namespace Jalrinix.AmManager.DataSync
@@ -10,6 +11,15 @@ namespace Jalrinix.AmManager.DataSync
         public string GeneratorCode(long number, string prefix)
         {
             return prefix + number.ToString("D6");
+        }
+
+        /// <summary>
+        /// The highest number that follows the prefix in these values, as in the codes that GeneratorCode
+        /// makes; 0 when there is none.
+        /// </summary>
+        public long GetMaxNumber(IEnumerable<string> values, string prefix)
+        {
+            return values.Select(x => x != null && x.StartsWith(prefix) && long.TryParse(x.Substring(prefix.Length), out var number) ? number : 0).DefaultIfEmpty().Max();
         }
     }
 }
