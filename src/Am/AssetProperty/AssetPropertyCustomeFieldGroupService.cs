@@ -25,9 +25,9 @@ namespace Am.AssetProperty
     {
         private readonly IRepository<AssetCustomFieldGroup, Guid> _assetCustomFieldGroupsRepository;
         private readonly IRepository<AssetCustomFieldGroupDetail, int> _assetCustomFieldGroupsDetailRepository;
-        public AssetPropertyCustomeFieldGroupService(IRepository<AssetCustomFieldGroup, Guid> Repository, IRepository<AssetCustomFieldGroupDetail, int> assetCustomFieldGroupsDetailRepository) : base(Repository)
+        public AssetPropertyCustomeFieldGroupService(IRepository<AssetCustomFieldGroup, Guid> repository, IRepository<AssetCustomFieldGroupDetail, int> assetCustomFieldGroupsDetailRepository) : base(repository)
         {
-            _assetCustomFieldGroupsRepository = Repository;
+            _assetCustomFieldGroupsRepository = repository;
             _assetCustomFieldGroupsDetailRepository = assetCustomFieldGroupsDetailRepository;
         }
         public override async Task<Am.AssetProperty.Dto.AssetCustomFieldGroupDto> CreateAsync(Am.AssetProperty.Dto.AssetCustomFieldGroupDto input)

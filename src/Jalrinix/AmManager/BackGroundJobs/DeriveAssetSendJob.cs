@@ -28,14 +28,14 @@ namespace Jalrinix.AmManager.BackGroundJobs
      
         protected IUnitOfWorkManager UnitOfWorkManager { get; set; }
         private readonly  ICurrentUser _CurrentUser;
-        public DeriveAssetSendJob(AssetDataSyncManager assetDataSyncManager, ICurrentTenant CurrentTenant, ICurrentUser CurrentUser, IUnitOfWorkManager CurrentUnitOfWork,
+        public DeriveAssetSendJob(AssetDataSyncManager assetDataSyncManager, ICurrentTenant CurrentTenant, ICurrentUser CurrentUser, IUnitOfWorkManager unitOfWorkManager,
             INotificationAppService userNotificationService)
         
         {
             _assetDataSyncManager = assetDataSyncManager;
             _CurrentTenant = CurrentTenant;
             _CurrentUser= CurrentUser;
-            UnitOfWorkManager = CurrentUnitOfWork;
+            UnitOfWorkManager = unitOfWorkManager;
             _userNotificationService = userNotificationService;
         }
         /// <summary>

@@ -21,13 +21,13 @@ namespace Jalrinix.AmManager.BaseData
     /// </summary>
     public class BIMBindingService : ApplicationService, IBIMBindingService
     {
-        private readonly IRepository<BIMBindingAsset, Guid> _bIMBindingAssetsService;
+        private readonly IRepository<BIMBindingAsset, Guid> _bIMBindingAssetsRepository;
         private readonly IFileExtensionService _fileExtensionService;
         private readonly IEpPlusExcelExporter _epPlusExcelExporter;
-        public BIMBindingService(IRepository<BIMBindingAsset, Guid> bIMBindingAssetsService, IFileExtensionService fileExtensionService, IEpPlusExcelExporter epPlusExcelExporter
+        public BIMBindingService(IRepository<BIMBindingAsset, Guid> bIMBindingAssetsRepository, IFileExtensionService fileExtensionService, IEpPlusExcelExporter epPlusExcelExporter
            )
         {
-            _bIMBindingAssetsService = bIMBindingAssetsService;
+            _bIMBindingAssetsRepository = bIMBindingAssetsRepository;
             _fileExtensionService = fileExtensionService;
             _epPlusExcelExporter = epPlusExcelExporter;
         }
@@ -39,22 +39,22 @@ namespace Jalrinix.AmManager.BaseData
         public async Task<BIMBindingAssetDto> CreateAsync(BIMBindingCreateDto input)
         {
             var result = new BIMBindingAsset();
-            if (!((await _bIMBindingAssetsService.GetQueryableAsync()).Any(m => m.BIMCode == input.BIMCode && m.AssetId == input.AssetId)))
+            if (!((await _bIMBindingAssetsRepository.GetQueryableAsync()).Any(m => m.BIMCode == input.BIMCode && m.AssetId == input.AssetId)))
             {
                 // autoSave is false, so the row is written when the unit of work completes.
-                result = await _bIMBindingAssetsService.InsertAsync(new BIMBindingAsset(GuidGenerator.Create()) { AssetId = input.AssetId, BIMCode = input.BIMCode, IsInherit = false, TenantId = CurrentTenant.Id },false);
+                result = await _bIMBindingAssetsRepository.InsertAsync(new BIMBindingAsset(GuidGenerator.Create()) { AssetId = input.AssetId, BIMCode = input.BIMCode, IsInherit = false, TenantId = CurrentTenant.Id },false);
             }
             return MapResult(result);
         }
 
         public async Task DeleteAsync(Guid id)
         {
-            await _bIMBindingAssetsService.DeleteAsync(id);
+            await _bIMBindingAssetsRepository.DeleteAsync(id);
         }
 
         public async Task<BIMBindingAssetDto> GetAsync(Guid id)
         {
-            var row = await _bIMBindingAssetsService.FindAsync(id);
+            var row = await _bIMBindingAssetsRepository.FindAsync(id);
             return MapResult(row);
         }
 
@@ -62,12 +62,12 @@ namespace Jalrinix.AmManager.BaseData
         {
             var list = new PagedResultDto<BIMBindingAssetDto>();
             // Pages over all bindings with no filter, and TotalCount below counts all rows too.
-            var data = await (await _bIMBindingAssetsService.GetQueryableAsync()).PageBy(input.SkipCount, input.MaxResultCount).ToListAsync();
+            var data = await (await _bIMBindingAssetsRepository.GetQueryableAsync()).PageBy(input.SkipCount, input.MaxResultCount).ToListAsync();
             list.Items = data.Select(m =>
             {
                 return MapResult(m);
             }).ToList();
-            list.TotalCount = await _bIMBindingAssetsService.GetCountAsync();
+            list.TotalCount = await _bIMBindingAssetsRepository.GetCountAsync();
             return list;
         }
 
@@ -78,13 +78,13 @@ namespace Jalrinix.AmManager.BaseData
         public async Task<BIMBindingAssetDto> UpdateAsync(Guid id, BIMBindingUpdateDto input)
         {
             var result = new BIMBindingAssetDto();
-            var row = await _bIMBindingAssetsService.FirstOrDefaultAsync(m => m.Id == id);
+            var row = await _bIMBindingAssetsRepository.FirstOrDefaultAsync(m => m.Id == id);
 
             if (row != null)
             {
                 row.BIMCode = input.BIMCode;
                 row.IsInherit = false;
-                var msg = await _bIMBindingAssetsService.UpdateAsync(row);
+                var msg = await _bIMBindingAssetsRepository.UpdateAsync(row);
                 result = MapResult(msg);
             }
             return result;
@@ -95,7 +95,7 @@ namespace Jalrinix.AmManager.BaseData
         /// </summary>
         public async Task<BIMBindingAssetDto> GetBIMByAssetId(Guid assetId)
         {
-            var row =await _bIMBindingAssetsService.FirstOrDefaultAsync(m=>m.AssetId==assetId);
+            var row =await _bIMBindingAssetsRepository.FirstOrDefaultAsync(m=>m.AssetId==assetId);
             return MapResult(row);
         }
         /// <summary>
@@ -109,9 +109,9 @@ namespace Jalrinix.AmManager.BaseData
             {
                 // Guid.Parse throws on a malformed asset id, stopping the import; rows inserted
                 // before it stay pending with the unit of work.
-                if ((await _bIMBindingAssetsService.FirstOrDefaultAsync(m => m.AssetId == Guid.Parse(item.AssetCode) && m.BIMCode == item.BIMCode)) == null)
+                if ((await _bIMBindingAssetsRepository.FirstOrDefaultAsync(m => m.AssetId == Guid.Parse(item.AssetCode) && m.BIMCode == item.BIMCode)) == null)
                 {
-                    await _bIMBindingAssetsService.InsertAsync(new BIMBindingAsset() { AssetId = Guid.Parse(item.AssetCode), BIMCode = item.BIMCode, IsInherit = false, TenantId = CurrentTenant.Id },false);
+                    await _bIMBindingAssetsRepository.InsertAsync(new BIMBindingAsset() { AssetId = Guid.Parse(item.AssetCode), BIMCode = item.BIMCode, IsInherit = false, TenantId = CurrentTenant.Id },false);
                 }
 
             }
@@ -122,7 +122,7 @@ namespace Jalrinix.AmManager.BaseData
         /// </summary>
         public FileDto BIMDataToExcel()
         {
-            var list = AsyncHelper.RunSync(() => _bIMBindingAssetsService.GetQueryableAsync()).ToList();
+            var list = AsyncHelper.RunSync(() => _bIMBindingAssetsRepository.GetQueryableAsync()).ToList();
             var dic = new Dictionary<string, string>();
             dic.Add("AssetCode", "资产id");
             dic.Add("BIMCode", "BIM编码");

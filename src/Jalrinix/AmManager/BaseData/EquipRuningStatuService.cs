@@ -18,12 +18,12 @@ namespace Jalrinix.AmManager.BaseData
     [Authorize]
     public class EquipRuningStatuService : CrudAppService<DeviceStatus, DeviceStatusDto, Guid>
     {
-        public readonly IRepository<DeviceGroupStatus, Guid> _deviceGroupStatusesService;
+        public readonly IRepository<DeviceGroupStatus, Guid> _deviceGroupStatusesRepository;
         public readonly IRepository<DeviceStatus, Guid> _deviceStatusesRepository;
-        public EquipRuningStatuService(IRepository<DeviceStatus, Guid> repository, IRepository<DeviceGroupStatus, Guid> deviceGroupStatusesService) : base(repository)
+        public EquipRuningStatuService(IRepository<DeviceStatus, Guid> repository, IRepository<DeviceGroupStatus, Guid> deviceGroupStatusesRepository) : base(repository)
         {
             this._deviceStatusesRepository = repository;
-            this._deviceGroupStatusesService = deviceGroupStatusesService;
+            this._deviceGroupStatusesRepository = deviceGroupStatusesRepository;
         }
 
         /// <summary>
@@ -37,13 +37,13 @@ namespace Jalrinix.AmManager.BaseData
             if (input.DeviceGroupId != null)
             {
                 // An unknown id throws the entity-not-found error.
-                var data = await this._deviceGroupStatusesService.GetAsync(input.DeviceGroupId.Value);
+                var data = await this._deviceGroupStatusesRepository.GetAsync(input.DeviceGroupId.Value);
                 data.DeviceGroupName = input.DeviceGroupName;
-                await this._deviceGroupStatusesService.UpdateAsync(data);
+                await this._deviceGroupStatusesRepository.UpdateAsync(data);
             }
             else
             {
-                await this._deviceGroupStatusesService.InsertAsync(new DeviceGroupStatus(GuidGenerator.Create())
+                await this._deviceGroupStatusesRepository.InsertAsync(new DeviceGroupStatus(GuidGenerator.Create())
                 {
                     DeviceGroupName = input.DeviceGroupName,
                     TenantId = CurrentTenant.Id
@@ -66,7 +66,7 @@ namespace Jalrinix.AmManager.BaseData
             }
             // Deleting by predicate does not fail when the id matches nothing, so a repeated
             // delete is a no-op.
-            await this._deviceGroupStatusesService.DeleteAsync(m=>m.Id==input.DeviceGroupId);
+            await this._deviceGroupStatusesRepository.DeleteAsync(m=>m.Id==input.DeviceGroupId);
         }
         /// <summary>
         /// 获取所有数据
@@ -76,7 +76,7 @@ namespace Jalrinix.AmManager.BaseData
         {
             List<DeviceGroupStatusDto> result = new List<DeviceGroupStatusDto>();
             // One status query runs per group, so a call with N groups makes N+1 round trips.
-            foreach (var item in await _deviceGroupStatusesService.GetListAsync())
+            foreach (var item in await _deviceGroupStatusesRepository.GetListAsync())
             {
                 var dto = ObjectMapper.Map<DeviceGroupStatus, DeviceGroupStatusDto>(item);
                 dto.DeviceStatuses = ObjectMapper.Map<List<DeviceStatus>, List<DeviceStatusDto>>((await this._deviceStatusesRepository.GetQueryableAsync())

@@ -24,8 +24,8 @@ namespace Jalrinix.AmManager.DataRemote
         private readonly IRepository<UnitDetailValue, Guid> _unitDetailValuesRepository;
         private readonly IBaseDataAppService _baseDataAppService;
         private readonly IRepository<Position, Guid> _positionsRepository;
-        private readonly IRepository<Grid, Guid> _GridRepository;
-        private readonly IRepository<DeviceStatus, Guid> _deviceStatusespository;
+        private readonly IRepository<Grid, Guid> _gridRepository;
+        private readonly IRepository<DeviceStatus, Guid> _deviceStatusesRepository;
 
         public DataRemoteService(
               IRepository<Asset, Guid> assetsPropertyRepository
@@ -33,16 +33,16 @@ namespace Jalrinix.AmManager.DataRemote
                , IRepository<UnitDetailValue, Guid> unitDetailValuesRepository
               , IBaseDataAppService baseDataAppService
               , IRepository<Position, Guid> positionsRepository
-              , IRepository<Grid, Guid> GridRepository
-              , IRepository<DeviceStatus, Guid> deviceStatusespository)
+              , IRepository<Grid, Guid> gridRepository
+              , IRepository<DeviceStatus, Guid> deviceStatusesRepository)
         {
             _assetsPropertyRepository = assetsPropertyRepository;
             _assetCustomFieldRepository = repository;
             _unitDetailValuesRepository = unitDetailValuesRepository;
             _baseDataAppService = baseDataAppService;
             _positionsRepository = positionsRepository;
-            _GridRepository = GridRepository;
-            _deviceStatusespository = deviceStatusespository;
+            _gridRepository = gridRepository;
+            _deviceStatusesRepository = deviceStatusesRepository;
         }
 
         /// <summary>

@@ -31,30 +31,30 @@ namespace Jalrinix.AmManager.DataSync
         private readonly IRepository<AssetCustomFieldGroupDetail, int> _assetCustomFieldGroupDetailRepository;
         private readonly IRepository<AssetVersion, Guid> _assetVersionRepository;
         private readonly IRepository<UnitDetailValue, Guid> _unitDetailValuesRepository;
-        private readonly IRepository<BIMBindingAsset, Guid> _bIMBindingAssetsService;
+        private readonly IRepository<BIMBindingAsset, Guid> _bIMBindingAssetsRepository;
         private readonly IBackgroundJobManager _backgroundJobManager;
         private readonly IDistributedEventBus _distributedEventBus;
         protected IUnitOfWorkManager UnitOfWorkManager { get; set; }
 
         public ICurrentUser CurrentUser { get; set; }
 
-        public AssetDataSyncManager(IOptions<AssetDataSynchronizerOptions> _options, DataSyncStore dataSyncStore, IRepository<Asset, Guid> assetsPropertyRepository, IRepository<BIMBindingAsset, Guid> bIMBindingAssetsService,
+        public AssetDataSyncManager(IOptions<AssetDataSynchronizerOptions> options, DataSyncStore dataSyncStore, IRepository<Asset, Guid> assetsPropertyRepository, IRepository<BIMBindingAsset, Guid> bIMBindingAssetsRepository,
             IRepository<AssetCustomField, Guid> assetCustomFieldRepository, IRepository<AssetCustomFieldGroup, Guid> assetCustomFieldGroupRepository,
             IRepository<AssetCustomFieldGroupDetail, int> assetCustomFieldGroupDetailRepository,
-            IRepository<AssetVersion, Guid> assetVersionRepository, IRepository<UnitDetailValue, Guid> unitDetailValuesRepository, IBackgroundJobManager backgroundJobManager, IUnitOfWorkManager CurrentUnitOfWork,
+            IRepository<AssetVersion, Guid> assetVersionRepository, IRepository<UnitDetailValue, Guid> unitDetailValuesRepository, IBackgroundJobManager backgroundJobManager, IUnitOfWorkManager unitOfWorkManager,
             IDistributedEventBus distributedEventBus
             )
         {
-            Options = _options.Value;
+            Options = options.Value;
             _dataSyncStore = dataSyncStore;
-            UnitOfWorkManager = CurrentUnitOfWork;
+            UnitOfWorkManager = unitOfWorkManager;
             _assetsPropertyRepository = assetsPropertyRepository;
             _assetCustomFieldRepository = assetCustomFieldRepository;
             _assetCustomFieldGroupRepository = assetCustomFieldGroupRepository;
             _assetCustomFieldGroupDetailRepository = assetCustomFieldGroupDetailRepository;
             _assetVersionRepository = assetVersionRepository;
             _unitDetailValuesRepository = unitDetailValuesRepository;
-            _bIMBindingAssetsService = bIMBindingAssetsService;
+            _bIMBindingAssetsRepository = bIMBindingAssetsRepository;
             _backgroundJobManager = backgroundJobManager;
             _distributedEventBus = distributedEventBus;
         }
@@ -613,7 +613,7 @@ namespace Jalrinix.AmManager.DataSync
                 //派生实例
                 foreach (var item in assets)
                 {
-                    var itemBim = await _bIMBindingAssetsService.FirstOrDefaultAsync(m => m.AssetId == item.Id);
+                    var itemBim = await _bIMBindingAssetsRepository.FirstOrDefaultAsync(m => m.AssetId == item.Id);
                     //存在
                     if (itemBim != null)
                     {
@@ -621,7 +621,7 @@ namespace Jalrinix.AmManager.DataSync
                         if (itemBim.IsInherit)
                         {
                             itemBim.BIMCode = instanceBIM.BIMCode;
-                            await _bIMBindingAssetsService.UpdateAsync(itemBim);
+                            await _bIMBindingAssetsRepository.UpdateAsync(itemBim);
                         }
                     }
                     //不存在
@@ -629,7 +629,7 @@ namespace Jalrinix.AmManager.DataSync
                     {
                         // Assets with no binding at all get a new one carrying the instance's
                         // code; it inherits (IsInherit starts true) until its code is set by hand.
-                        await _bIMBindingAssetsService.InsertAsync(new BIMBindingAsset(Guid.NewGuid())
+                        await _bIMBindingAssetsRepository.InsertAsync(new BIMBindingAsset(Guid.NewGuid())
                         {
                             AssetId = item.Id,
                             BIMCode = instanceBIM.BIMCode,
