@@ -92,17 +92,17 @@ namespace Am.AssetProperty
                         var collect = await _collectDataRepository.GetQueryableAsync();
                         // Collect data is matched by the field Id stored as a string in FieldCode.
                         // If none exists, the mapped result may be null.
-                        var query1 = await collect.Where(m => m.FieldCode == item.Id.ToString()).FirstOrDefaultAsync();
+                        var collectData = await collect.Where(m => m.FieldCode == item.Id.ToString()).FirstOrDefaultAsync();
 
-                        dto.CollectDataDto = ObjectMapper.Map<CollectData, CollectDataDto>(query1);
+                        dto.CollectDataDto = ObjectMapper.Map<CollectData, CollectDataDto>(collectData);
 
                     }
                     else if (item.DataType == DataType.Number)
                     {
                         var unit = await _unitDetailValuesRepository.GetQueryableAsync();
-                        var query1 = unit.Where(m => m.CustomFieldId == item.Id).FirstOrDefault();
-                        if (query1 != null)
-                            dto.UnitDetailValue = ObjectMapper.Map<UnitDetailValue, UnitDetailValueDto>(query1);
+                        var unitDetailValue = unit.Where(m => m.CustomFieldId == item.Id).FirstOrDefault();
+                        if (unitDetailValue != null)
+                            dto.UnitDetailValue = ObjectMapper.Map<UnitDetailValue, UnitDetailValueDto>(unitDetailValue);
 
                         // A null or empty Unit skips the base-data lookup, and UnitName stays
                         // unset.
@@ -240,9 +240,9 @@ namespace Am.AssetProperty
                 if (item.DataType == DataType.Number)
                 {
                     var unit = await _unitDetailValuesRepository.GetQueryableAsync();
-                    var query1 = unit.FirstOrDefault(m => m.CustomFieldId == item.Id);
-                    if (query1 != null)
-                        dto.UnitDetailValue = ObjectMapper.Map<UnitDetailValue, UnitDetailValueDto>(query1);
+                    var unitDetailValue = unit.FirstOrDefault(m => m.CustomFieldId == item.Id);
+                    if (unitDetailValue != null)
+                        dto.UnitDetailValue = ObjectMapper.Map<UnitDetailValue, UnitDetailValueDto>(unitDetailValue);
 
                     // Any failure in the unit-name lookup is ignored, so UnitName stays null and
                     // the page is still returned.
@@ -313,16 +313,16 @@ namespace Am.AssetProperty
             AssetCustomFieldDto newfield = ObjectMapper.Map<AssetCustomField, AssetCustomFieldDto>(dto);
             // Only the first UnitDetailValue of the source field is copied, and it is re-pointed
             // at the new field's Id.
-            var query1 = (await _unitDetailValuesRepository.GetQueryableAsync()).FirstOrDefault(m => m.CustomFieldId == input.Field);
-            if (query1 != null)
+            var unitDetailValue = (await _unitDetailValuesRepository.GetQueryableAsync()).FirstOrDefault(m => m.CustomFieldId == input.Field);
+            if (unitDetailValue != null)
             {
                 var unitDetailValueDto = await _unitDetailValuesRepository.InsertAsync(new UnitDetailValue(GuidGenerator.Create())
                 {
-                    MaxLimit = query1.MaxLimit,
-                    MinLimit = query1.MinLimit,
-                    IsDefultValue = query1.IsDefultValue,
+                    MaxLimit = unitDetailValue.MaxLimit,
+                    MinLimit = unitDetailValue.MinLimit,
+                    IsDefultValue = unitDetailValue.IsDefultValue,
                     CustomFieldId = newFieldID,
-                    DataAttrUnitId = query1.DataAttrUnitId
+                    DataAttrUnitId = unitDetailValue.DataAttrUnitId
                 });
                 newfield.UnitDetailValue = ObjectMapper.Map<UnitDetailValue, UnitDetailValueDto>(unitDetailValueDto);
             }

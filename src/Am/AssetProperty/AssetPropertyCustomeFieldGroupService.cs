@@ -33,19 +33,19 @@ namespace Am.AssetProperty
         public override async Task<Am.AssetProperty.Dto.AssetCustomFieldGroupDto> CreateAsync(Am.AssetProperty.Dto.AssetCustomFieldGroupDto input)
         {
 
-            var queyable = await _assetCustomFieldGroupsRepository.GetQueryableAsync();
+            var queryable = await _assetCustomFieldGroupsRepository.GetQueryableAsync();
 
             // Name uniqueness is scoped to one asset, so the same name may appear under different
             // assets.
-            if (queyable.Any(m => m.AssetId == input.AssetId && m.Name == input.Name))
+            if (queryable.Any(m => m.AssetId == input.AssetId && m.Name == input.Name))
             {
                 throw new UserFriendlyException("已存在此名称！");
             }
 
-             queyable = await _assetCustomFieldGroupsRepository.GetQueryableAsync();
+             queryable = await _assetCustomFieldGroupsRepository.GetQueryableAsync();
 
             // Only this asset's sort values count; other assets keep their own ordering.
-            List<int> SortList = queyable.Where(m => m.AssetId == input.AssetId).Select(m => m.Sort).ToList();
+            List<int> SortList = queryable.Where(m => m.AssetId == input.AssetId).Select(m => m.Sort).ToList();
 
             // With no existing groups the max falls back to zero, so the first group gets sort 1;
             // with sorts 1, 2 and 5 the next is 6.

@@ -84,8 +84,8 @@ namespace Jalrinix.AmManager.BaseData
             {
                 row.BIMCode = input.BIMCode;
                 row.IsInherit = false;
-                var msg = await _bIMBindingAssetsRepository.UpdateAsync(row);
-                result = MapResult(msg);
+                var updatedRow = await _bIMBindingAssetsRepository.UpdateAsync(row);
+                result = MapResult(updatedRow);
             }
             return result;
         }

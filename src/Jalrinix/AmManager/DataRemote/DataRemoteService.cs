@@ -64,8 +64,8 @@ namespace Jalrinix.AmManager.DataRemote
                     {
                         // The LBM entry supplies its Value rather than its Name, unlike the
                         // position, grid and status lookups.
-                        var bbb = _baseDataAppService.GetAsync(assetData.LbmId ?? Guid.Empty).Result;
-                        assetPropertyDto.LbmName = bbb?.Value;
+                        var lbm = _baseDataAppService.GetAsync(assetData.LbmId ?? Guid.Empty).Result;
+                        assetPropertyDto.LbmName = lbm?.Value;
                     }
                 }
 
@@ -80,8 +80,8 @@ namespace Jalrinix.AmManager.DataRemote
                 // base-data lookup.
                 if (assetData.PositionId != null)
                 {
-                    var msg = _baseDataAppService.GetAsync(assetData.PositionId.Value).Result;
-                    assetPropertyDto.PositionName = msg?.Name;
+                    var position = _baseDataAppService.GetAsync(assetData.PositionId.Value).Result;
+                    assetPropertyDto.PositionName = position?.Name;
                 }
             }
             catch (Exception)
@@ -92,8 +92,8 @@ namespace Jalrinix.AmManager.DataRemote
             {
                 if (assetData.GridId != null)
                 {
-                    var msg = _baseDataAppService.GetAsync(assetData.GridId.Value).Result;
-                    assetPropertyDto.GridName = msg?.Name;
+                    var grid = _baseDataAppService.GetAsync(assetData.GridId.Value).Result;
+                    assetPropertyDto.GridName = grid?.Name;
                 }
             }
             catch (Exception)
@@ -108,9 +108,9 @@ namespace Jalrinix.AmManager.DataRemote
                 {
                     // Status fills two fields from one entry: Name for display and Value as the
                     // state code.
-                    var msg = _baseDataAppService.GetAsync(assetData.DeviceStatuId).Result;
-                    assetPropertyDto.DeviceStatuName = msg?.Name;
-                    assetPropertyDto.DeviceStateValue = msg?.Value;
+                    var status = _baseDataAppService.GetAsync(assetData.DeviceStatuId).Result;
+                    assetPropertyDto.DeviceStatuName = status?.Name;
+                    assetPropertyDto.DeviceStateValue = status?.Value;
                 }
             }
             catch (Exception)
@@ -149,8 +149,8 @@ namespace Jalrinix.AmManager.DataRemote
                         {
                             // The unit name comes from the entry's Value; a failed lookup leaves
                             // UnitName empty but still adds the field.
-                            var msg = _baseDataAppService.GetAsync(item.Unit ?? Guid.Empty).Result;
-                            assetCustomFieldDto.UnitName = msg?.Value;
+                            var unit = _baseDataAppService.GetAsync(item.Unit ?? Guid.Empty).Result;
+                            assetCustomFieldDto.UnitName = unit?.Value;
                         }
                     }
                     catch (Exception)

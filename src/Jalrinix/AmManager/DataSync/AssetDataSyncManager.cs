@@ -147,10 +147,10 @@ namespace Jalrinix.AmManager.DataSync
                         // This id is used for a new field row and is then reassigned to an
                         // existing field's id, so the unit lookup below always targets the field
                         // being synced.
-                        Guid groupId = Guid.NewGuid();
+                        Guid fieldId = Guid.NewGuid();
                         if (assetField == null)
                         {
-                            var newItem = await _assetCustomFieldRepository.InsertAsync(new AssetCustomField(groupId)
+                            var newItem = await _assetCustomFieldRepository.InsertAsync(new AssetCustomField(fieldId)
                             {
                                 TenantId = CurrentTenant.Id,
                                 Name = fieldItem.Name,
@@ -177,7 +177,7 @@ namespace Jalrinix.AmManager.DataSync
                             FieldsortNum += 1;
                             NewFields.Add(new Field
                             {
-                                AssetField = groupId,
+                                AssetField = fieldId,
                                 IsBanSyn = false
                             });
                         }
@@ -192,7 +192,7 @@ namespace Jalrinix.AmManager.DataSync
                             });
                             //判断字段是否禁止同步，若是则跳过
                             if (assetField.IsBanSync) continue;
-                            groupId = assetField.Id;
+                            fieldId = assetField.Id;
                             //更新
                             assetField.Name = fieldItem.Name;
                             assetField.DataType = fieldItem.DataType;
@@ -221,7 +221,7 @@ namespace Jalrinix.AmManager.DataSync
                                 // Each numeric field keeps one unit row, keyed by the asset field
                                 // id; the first match is updated and otherwise a new row is
                                 // inserted.
-                                var detaUnit = (await _unitDetailValuesRepository.GetQueryableAsync()).Where(m => m.CustomFieldId == groupId).FirstOrDefault();
+                                var detaUnit = (await _unitDetailValuesRepository.GetQueryableAsync()).Where(m => m.CustomFieldId == fieldId).FirstOrDefault();
                                 if (detaUnit != null)
                                 {
                                     detaUnit.MaxLimit = unitData.MaxLimit;
@@ -238,7 +238,7 @@ namespace Jalrinix.AmManager.DataSync
                                         MinLimit = unitData.MinLimit,
                                         IsDefultValue = unitData.IsDefultValue,
                                         DataAttrUnitId = unitData.DataAttrUnitId,
-                                        CustomFieldId = groupId
+                                        CustomFieldId = fieldId
 
                                     });
                                 }
@@ -342,14 +342,14 @@ namespace Jalrinix.AmManager.DataSync
 
                     // Only groups derived from an instance can be deleted; groups created directly
                     // on the asset are kept.
-                    var assetGroupsC = assetGroups.Where(m => m.InstanceCustomGroupId.HasValue).ToList();
+                    var derivedAssetGroups = assetGroups.Where(m => m.InstanceCustomGroupId.HasValue).ToList();
                     //判断派生实例是否有删除，有删除则根据实例id统一删除
-                    if (assetGroupsC.Any(m => instanceGroup.All(g => g.Id != m.InstanceCustomGroupId)))
+                    if (derivedAssetGroups.Any(m => instanceGroup.All(g => g.Id != m.InstanceCustomGroupId)))
                     {
-                        foreach (var item in assetGroupsC)
+                        foreach (var item in derivedAssetGroups)
                         {
-                            var ban = instanceGroup.FirstOrDefault(m => m.Id == item.InstanceCustomGroupId);
-                            if (ban == null)
+                            var sourceGroup = instanceGroup.FirstOrDefault(m => m.Id == item.InstanceCustomGroupId);
+                            if (sourceGroup == null)
                             {
                                 await _assetCustomFieldGroupRepository.DeleteAsync(item);
                             }
@@ -552,8 +552,8 @@ namespace Jalrinix.AmManager.DataSync
                             }
 
                             //注意新建的分组标识map问题，使用name并获取到当前新增的分组id进行赋值，需配合上面读取派生实例的存储字段groups
-                            var fileGroupsMapId = fieldGroups.Where(m => m.FieldId == item.Id).Select(m => m.GroupId).ToList();
-                            foreach (var gid in fileGroupsMapId)
+                            var fieldGroupIds = fieldGroups.Where(m => m.FieldId == item.Id).Select(m => m.GroupId).ToList();
+                            foreach (var gid in fieldGroupIds)
                             {
                                 // Groups are matched by name through the instance group id, so the
                                 // first of this asset's groups with that name wins.
