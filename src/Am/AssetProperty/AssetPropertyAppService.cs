@@ -230,12 +230,6 @@ namespace Am.AssetProperty
                     var grid = AsyncHelper.RunSync(() => _baseDataAppService.FindAsync(m.GridId.Value));
                     assetProperty.GridName = grid?.Name;
                 }
-
-                if (m.GridId != null)
-                {
-                    var grid = AsyncHelper.RunSync(() => _baseDataAppService.FindAsync(m.GridId.Value));
-                    assetProperty.GridName = grid?.Name;
-                }
                 var status = AsyncHelper.RunSync(() => _baseDataAppService.FindAsync(m.DeviceStatuId));
                 assetProperty.DeviceStatuName = status?.Name;
                 assetProperty.DeviceStateValue = status?.Value;
@@ -450,7 +444,7 @@ namespace Am.AssetProperty
 
             foreach (var item in fieldGroups)
             {
-                var inserFieldGroupDto = await _assetCustomFieldGroupRepository.InsertAsync(new AssetCustomFieldGroup(System.Guid.NewGuid())
+                var inserFieldGroupDto = await _assetCustomFieldGroupRepository.InsertAsync(new AssetCustomFieldGroup(Guid.NewGuid())
                 {
                     Name = item.Name,
                     Sort = item.Sort,

@@ -250,7 +250,7 @@ namespace Am.AssetProperty
                     {
                         if (item.Unit != null && item.Unit != Guid.Empty)
                         {
-                            var unitData = AsyncHelper.RunSync(() => _baseDataAppService.GetAsync(item.Unit ?? Guid.Empty));
+                            var unitData = AsyncHelper.RunSync(() => _baseDataAppService.GetAsync(item.Unit.Value));
                             dto.UnitName = unitData?.Value;
                         }
                     }

@@ -21,7 +21,7 @@ namespace Am.AssetProperty
     /// CRUD service for an asset's custom-field groups; group names are unique per asset and new
     /// groups are placed last.
     /// </summary>
-    public  class AssetPropertyCustomeFieldGroupService : CrudAppService<AssetCustomFieldGroup, Am.AssetProperty.Dto.AssetCustomFieldGroupDto, System.Guid>, Am.AssetProperty.Dto.IAssetPropertyCustomeFieldGroupService
+    public class AssetPropertyCustomeFieldGroupService : CrudAppService<AssetCustomFieldGroup, AssetCustomFieldGroupDto, Guid>, IAssetPropertyCustomeFieldGroupService
     {
         private readonly IRepository<AssetCustomFieldGroup, Guid> _assetCustomFieldGroupsRepository;
         private readonly IRepository<AssetCustomFieldGroupDetail, int> _assetCustomFieldGroupsDetailRepository;
@@ -30,7 +30,7 @@ namespace Am.AssetProperty
             _assetCustomFieldGroupsRepository = repository;
             _assetCustomFieldGroupsDetailRepository = assetCustomFieldGroupsDetailRepository;
         }
-        public override async Task<Am.AssetProperty.Dto.AssetCustomFieldGroupDto> CreateAsync(Am.AssetProperty.Dto.AssetCustomFieldGroupDto input)
+        public override async Task<AssetCustomFieldGroupDto> CreateAsync(AssetCustomFieldGroupDto input)
         {
 
             var queryable = await _assetCustomFieldGroupsRepository.GetQueryableAsync();
@@ -41,8 +41,6 @@ namespace Am.AssetProperty
             {
                 throw new UserFriendlyException("已存在此名称！");
             }
-
-             queryable = await _assetCustomFieldGroupsRepository.GetQueryableAsync();
 
             // Only this asset's sort values count; other assets keep their own ordering.
             List<int> SortList = queryable.Where(m => m.AssetId == input.AssetId).Select(m => m.Sort).ToList();
@@ -55,27 +53,21 @@ namespace Am.AssetProperty
             // current last one.
             input.Sort = maxSort + 1;
 
-            var entity =  await  base.CreateAsync(input);
-
-            return entity;
+            return await base.CreateAsync(input);
         }
 
-        public List<Am.AssetProperty.Dto.AssetCustomFieldGroupDto> GetCustomFieldGroups(GetCustomFieldGroupsInput input)
+        public List<AssetCustomFieldGroupDto> GetCustomFieldGroups(GetCustomFieldGroupsInput input)
         {
             // Groups come back ordered by sort, which is the order created by CreateAsync.
             var entities = AsyncHelper.RunSync(() => _assetCustomFieldGroupsRepository.GetQueryableAsync()).Where(m => m.AssetId == input.DataKey).OrderBy(m => m.Sort).ToList();
-            List<Am.AssetProperty.Dto.AssetCustomFieldGroupDto> dtos = new List<Dto.AssetCustomFieldGroupDto>();
+            List<AssetCustomFieldGroupDto> dtos = new List<AssetCustomFieldGroupDto>();
             foreach (var item in entities)
             {
-               var dto = new Am.AssetProperty.Dto.AssetCustomFieldGroupDto();
-
                 // One detail query per group; a group with at least one detail row counts as
                 // linked to fields.
                 var links = AsyncHelper.RunSync(() => _assetCustomFieldGroupsDetailRepository.GetQueryableAsync()).Where(m => m.GroupId == item.Id).ToList();
 
-                // The mapped DTO replaces the empty one created above, so only the mapped values
-                // are returned.
-                dto = ObjectMapper.Map<AssetCustomFieldGroup, Dto.AssetCustomFieldGroupDto>(item);
+                var dto = ObjectMapper.Map<AssetCustomFieldGroup, AssetCustomFieldGroupDto>(item);
 
                 if (links.Count > 0)
                 {

@@ -88,7 +88,7 @@ namespace Jalrinix.AmManager.AmAsset
                         // Each replacement warning expression is evaluated against the raw
                         // inspection result.
                         var result = DynamicExpressionHelper.GetBooleanResult(warning.ConditionValue, eventData.Result);
-                        Logger.LogInformation($"执行结果：{result.ToString()}");
+                        Logger.LogInformation($"执行结果：{result}");
                         if (result)
                         {
                             //创建一个提醒

@@ -82,7 +82,7 @@ namespace Jalrinix.AmManager.AssetReplacement
                         // This loads every user and then filters in memory. Names are joined with
                         // "|" in the format "Name(phone)".
                         handlers = (await UserAppService.GetListAllAsync()).Items
-                            .Where(x => eventData.CurrentHandlers.Contains(x.Id)).ToList().Select(x =>
+                            .Where(x => eventData.CurrentHandlers.Contains(x.Id)).Select(x =>
                             x.GetFullName() + (!x.PhoneNumber.IsNullOrEmpty() ? $"({x.PhoneNumber})" : "")
                             ).JoinAsString("|");
                     }

@@ -96,7 +96,7 @@ namespace Jalrinix.AmManager.BaseData
             // This blocks on the async queryable so the method can stay synchronous; under heavy
             // load it ties up a thread while waiting.
             List<DeviceStatus> data = AsyncHelper.RunSync(() => this._deviceStatusesRepository.GetQueryableAsync()).Where(m => m.DeviceGroupId == input.DeviceGroupId).ToList();
-            return ObjectMapper.Map<List<DeviceStatus>, List<DeviceStatusDto>>(data); ;
+            return ObjectMapper.Map<List<DeviceStatus>, List<DeviceStatusDto>>(data);
         }
 
     }

@@ -58,15 +58,12 @@ namespace Jalrinix.AmManager.DataRemote
             {
                 // Both null and Guid.Empty are skipped, so no base-data call is made for an unset
                 // LbmId.
-                if (assetData.LbmId != null)
+                if (assetData.LbmId != null && assetData.LbmId != Guid.Empty)
                 {
-                    if (assetData.LbmId != null && assetData.LbmId != Guid.Empty)
-                    {
-                        // The LBM entry supplies its Value rather than its Name, unlike the
-                        // position, grid and status lookups.
-                        var lbm = _baseDataAppService.GetAsync(assetData.LbmId ?? Guid.Empty).Result;
-                        assetPropertyDto.LbmName = lbm?.Value;
-                    }
+                    // The LBM entry supplies its Value rather than its Name, unlike the
+                    // position, grid and status lookups.
+                    var lbm = _baseDataAppService.GetAsync(assetData.LbmId.Value).Result;
+                    assetPropertyDto.LbmName = lbm?.Value;
                 }
 
             }
@@ -131,8 +128,7 @@ namespace Jalrinix.AmManager.DataRemote
             var assetCustomFields = await (await _assetCustomFieldRepository.GetQueryableAsync()).Where(m => m.AssetId == assetId).OrderBy(x => x.CreationTime).ToListAsync();
             foreach (var item in assetCustomFields)
             {
-                var assetCustomFieldDto = new AssetCustomFieldDto();
-                assetCustomFieldDto = ObjectMapper.Map<AssetCustomField, AssetCustomFieldDto>(item);
+                var assetCustomFieldDto = ObjectMapper.Map<AssetCustomField, AssetCustomFieldDto>(item);
                 // Only numeric fields get unit data; other types are returned as mapped.
                 if (item.DataType == global::AmManager.Shared.DataType.Number)
                 {
@@ -149,7 +145,7 @@ namespace Jalrinix.AmManager.DataRemote
                         {
                             // The unit name comes from the entry's Value; a failed lookup leaves
                             // UnitName empty but still adds the field.
-                            var unit = _baseDataAppService.GetAsync(item.Unit ?? Guid.Empty).Result;
+                            var unit = _baseDataAppService.GetAsync(item.Unit.Value).Result;
                             assetCustomFieldDto.UnitName = unit?.Value;
                         }
                     }

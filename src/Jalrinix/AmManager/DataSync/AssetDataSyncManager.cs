@@ -134,7 +134,6 @@ namespace Jalrinix.AmManager.DataSync
                     // depends on what the synchronizer returns for that id.
                     var InstanceFields = await synchronizer.GetInstanceFieldRemoteAsync(asset.FromModelInstanceId ?? Guid.Empty);
 
-                    int FieldsortNum = 1;
                     //读取派生实例
                     List<Field> NewFields = new List<Field>();
 
@@ -174,7 +173,6 @@ namespace Jalrinix.AmManager.DataSync
                             // Both inserted and updated fields are collected so that group details
                             // further down can map instance field ids to asset field ids.
                             newAssetField.Add(newItem);
-                            FieldsortNum += 1;
                             NewFields.Add(new Field
                             {
                                 AssetField = fieldId,
@@ -212,7 +210,7 @@ namespace Jalrinix.AmManager.DataSync
                             newAssetField.Add(assetField);
                         }
                         //判断单位
-                        if (fieldItem.DataType == global::AmManager.Shared.DataType.Number)
+                        if (fieldItem.DataType == DataType.Number)
                         {
                             //推送计量单位
                             var unitData = await synchronizer.GetUnitValutByCusRemoteAsync(fieldItem.Id);
@@ -251,7 +249,7 @@ namespace Jalrinix.AmManager.DataSync
                     // unit of work completes.
                     await _distributedEventBus.PublishAsync(new SyncAssetDisEvent
                     {
-                        InstanceFields = InstanceFields.Select(m => { return m.Id; }).ToList(),
+                        InstanceFields = InstanceFields.Select(m => m.Id).ToList(),
                         AssetFields = NewFields,
                         TenantId = CurrentTenant.Id
                     }, true);
@@ -274,7 +272,6 @@ namespace Jalrinix.AmManager.DataSync
                     //实例派生的自定义分组
                     var instanceGroup = await synchronizer.GetInstanceGroupRemoteAsync(asset.FromModelInstanceId??Guid.Empty);
 
-                    int GroupSortNum = 1;
                     //不存在插入,收集是否有删除，进行删除
 
                     //存在派生实例
@@ -297,7 +294,6 @@ namespace Jalrinix.AmManager.DataSync
                                 RootestGroupId = groupItem.RootestGroupId ?? groupItem.Id,
                                 AssetId = assetId
                             });
-                            GroupSortNum += 1;
                         }
                         else
                         {
@@ -389,7 +385,7 @@ namespace Jalrinix.AmManager.DataSync
                         new DeriveAssetJob()
                         {
                             UserId = CurrentUser.Id,
-                            TenantId = this.CurrentTenant.Id,
+                            TenantId = CurrentTenant.Id,
                             SynchronizerName = synchronizerName,
                             InstanceId = InstanceId,
                             DeviceGroupId = DeviceGroupId,
@@ -437,7 +433,7 @@ namespace Jalrinix.AmManager.DataSync
                     for (int i = 0; i < count; i++)
                     {
                         InstanceDto instanceData = await synchronizer.GetInstanceRemoteAsync(InstanceId);
-                        var assetPropertyId = base.GuidGenerator.Create();
+                        var assetPropertyId = GuidGenerator.Create();
                         // Name suffixes continue from the assets already derived from this
                         // instance, or from the highest suffix in use when that is higher; with 5
                         // existing assets up to "Name#5" and i = 0 the name becomes "Name#6".
@@ -470,9 +466,8 @@ namespace Jalrinix.AmManager.DataSync
                         // Each new asset stores the instance's current version, so a later sync by
                         // asset id returns early until the instance changes.
                         var versionRemote = await synchronizer.GetVersionRemoteAsync(InstanceId);
-                        var version = Guid.NewGuid();
                         await _assetVersionRepository.InsertAsync(
-                            new AssetVersion(version)
+                            new AssetVersion(Guid.NewGuid())
                             {
                                 Version = versionRemote.Version,
                                 DataType = CustomFieldDataType.Asset,
@@ -533,7 +528,7 @@ namespace Jalrinix.AmManager.DataSync
                             NewFields.Add(fieldId);
 
                             //判断是否有计量单位
-                            if (item.DataType == global::AmManager.Shared.DataType.Number && item.CommonDataId != Guid.Empty)
+                            if (item.DataType == DataType.Number && item.CommonDataId != Guid.Empty)
                             {
                                 //推送计量单位
                                 var unitData = await synchronizer.GetUnitValutByCusRemoteAsync(item.Id);
@@ -574,7 +569,7 @@ namespace Jalrinix.AmManager.DataSync
                         // with the ids of that asset's new fields.
                         await _distributedEventBus.PublishAsync(new DeriveAssetDisEvent
                         {
-                            InstanceFields = fields.Select(m => { return m.Id; }).ToList(),
+                            InstanceFields = fields.Select(m => m.Id).ToList(),
                             AssetFields = NewFields,
                             TenantId = CurrentTenant.Id
                         }, true);

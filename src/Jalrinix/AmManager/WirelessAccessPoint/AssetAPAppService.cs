@@ -65,7 +65,7 @@ namespace Jalrinix.AmManager.WirelessAccessPoint
                 // Same normalization as GetByBssidAsync, so a sighting matches its access point
                 // however the colons and case were recorded. One repository query runs per
                 // sighting on the page.
-                traceDto.AssetAP = ObjectMapper.Map < AssetAP, AssetAPDto > (await _repository.GetByBssidAsync(item.Bssid.Replace(":", "").ToUpper()));
+                traceDto.AssetAP = ObjectMapper.Map<AssetAP, AssetAPDto>(await _repository.GetByBssidAsync(item.Bssid.Replace(":", "").ToUpper()));
 
                 list.Add(traceDto);
             }
