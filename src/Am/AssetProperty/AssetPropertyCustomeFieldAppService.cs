@@ -201,7 +201,7 @@ namespace Am.AssetProperty
                     {
                         // Moving a field later shifts the fields between its old and new place
                         // down by one. The target field is in that range too, so its shift is
-                        // overwritten on line 201. Items already at Sort 0 or below are skipped so
+                        // overwritten below. Items already at Sort 0 or below are skipped so
                         // they never go negative. Example: moving from 2 to 5 turns 3,4,5 into
                         // 2,3,4, and the field then takes 5.
                         if (item.Sort <= 0)

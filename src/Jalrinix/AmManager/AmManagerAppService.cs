@@ -12,7 +12,7 @@ namespace Jalrinix.AmManager
         protected AmManagerAppService()
         {
             LocalizationResource = typeof(AmManagerResource);
-            // Mapping uses this module's AutoMapper profiles, so the maps above apply to every
+            // Mapping uses this module's AutoMapper profiles, so the profile's maps apply to every
             // service derived from this class.
             ObjectMapperContext = typeof(AmManagerApplicationModule);
         }

@@ -34,8 +34,7 @@ namespace Jalrinix.AmManager.AssetProperty
             // The cache is keyed by the asset id string. The old entry is removed first so the
             // rebuild below does not read stale data.
             await _dtoDistributedCache.RemoveAsync(eventData.Entity.Id.ToString());
-            // The rebuild call is not awaited; whatever it returns is discarded, so repopulating
-            // the cache depends on that method itself.
+            // The rebuilt DTO is discarded here; the method itself puts it back in the cache.
             _assetPropertyAppService.MapAssetDtoFromCache(eventData.Entity);
             await Task.CompletedTask;
         }
