@@ -97,7 +97,7 @@ namespace Am.AssetProperty
 
             var data = await list.OrderBy(m => m.CreationTime).Skip(SkinCount).Take(MaxCount).ToListAsync();
 
-            var insVersioin = await _assetDataSynchronizer.GetVersionRemoteAsync(instanceId);
+            var instanceVersion = await _assetDataSynchronizer.GetVersionRemoteAsync(instanceId);
             var dtos = new List<Dto.AssetPropertyDto>();
             foreach (var item in data)
             {
@@ -108,7 +108,7 @@ namespace Am.AssetProperty
                 {
                     Logger.LogWarning($"没有找到资产{item.Id}对应的版本信息");
                 }
-                if (versionData != null && insVersioin.Version != versionData.Version)
+                if (versionData != null && instanceVersion.Version != versionData.Version)
                 {
                     assetDto.IsUpdate = true;
                 }
@@ -430,7 +430,7 @@ namespace Am.AssetProperty
                 addData.AddTag(tag.Text);
             }
 
-            var inserQuery = await _assetsPropertyRepository.InsertAsync(addData);
+            var insertedAsset = await _assetsPropertyRepository.InsertAsync(addData);
             var info = await (await _assetVersionRepository.GetQueryableAsync()).FirstOrDefaultAsync(m => m.DataKey == assetId);
 
             await _assetVersionRepository.InsertAsync(new AssetVersion(GuidGenerator.Create())
@@ -444,7 +444,7 @@ namespace Am.AssetProperty
 
             foreach (var item in fieldGroups)
             {
-                var inserFieldGroupDto = await _assetCustomFieldGroupRepository.InsertAsync(new AssetCustomFieldGroup(Guid.NewGuid())
+                var insertedFieldGroup = await _assetCustomFieldGroupRepository.InsertAsync(new AssetCustomFieldGroup(Guid.NewGuid())
                 {
                     Name = item.Name,
                     Sort = item.Sort,
@@ -454,13 +454,13 @@ namespace Am.AssetProperty
                     AssetId = newAssetId,
                     TenantId = CurrentTenant.Id
                 });
-                newFieldGroups.Add(inserFieldGroupDto);
+                newFieldGroups.Add(insertedFieldGroup);
             }
             var changeIds = new List<Guid>();
             foreach (var item in fields)
             {
                 var assetCustomFieldId = GuidGenerator.Create();
-                var insertAssCustomFieldDto = await _assetCustomFieldRepository.InsertAsync(new AssetCustomField(assetCustomFieldId)
+                await _assetCustomFieldRepository.InsertAsync(new AssetCustomField(assetCustomFieldId)
 
                 {
                     TenantId = item.TenantId,
@@ -521,7 +521,7 @@ namespace Am.AssetProperty
                 TenantId = CurrentTenant.Id,
             }, onUnitOfWorkComplete: true);
 
-            return MapAssetDtoFromCache(inserQuery);
+            return MapAssetDtoFromCache(insertedAsset);
         }
 
         private async Task<string> GetCopyName(string name, Guid instanceId)

@@ -289,7 +289,7 @@ namespace Am.AssetProperty
             // An unknown Id throws the entity-not-found error.
             var fieldData = await _assetCustomFieldRepository.GetAsync(input.Field);
             var newFieldID = GuidGenerator.Create();
-            var dto = await _assetCustomFieldRepository.InsertAsync(new AssetCustomField(newFieldID)
+            var copiedField = await _assetCustomFieldRepository.InsertAsync(new AssetCustomField(newFieldID)
             {
                 TenantId = CurrentTenant.Id,
                 Name = GetCopyName(fieldData.Name, fieldData.AssetId),
@@ -310,7 +310,7 @@ namespace Am.AssetProperty
                 AssetId = fieldData.AssetId,
 
             });
-            AssetCustomFieldDto newfield = ObjectMapper.Map<AssetCustomField, AssetCustomFieldDto>(dto);
+            AssetCustomFieldDto newfield = ObjectMapper.Map<AssetCustomField, AssetCustomFieldDto>(copiedField);
             // Only the first UnitDetailValue of the source field is copied, and it is re-pointed
             // at the new field's Id.
             var unitDetailValue = (await _unitDetailValuesRepository.GetQueryableAsync()).FirstOrDefault(m => m.CustomFieldId == input.Field);

@@ -219,14 +219,14 @@ namespace Jalrinix.AmManager.DataSync
                                 // Each numeric field keeps one unit row, keyed by the asset field
                                 // id; the first match is updated and otherwise a new row is
                                 // inserted.
-                                var detaUnit = (await _unitDetailValuesRepository.GetQueryableAsync()).Where(m => m.CustomFieldId == fieldId).FirstOrDefault();
-                                if (detaUnit != null)
+                                var unitDetail = (await _unitDetailValuesRepository.GetQueryableAsync()).Where(m => m.CustomFieldId == fieldId).FirstOrDefault();
+                                if (unitDetail != null)
                                 {
-                                    detaUnit.MaxLimit = unitData.MaxLimit;
-                                    detaUnit.MinLimit = unitData.MinLimit;
-                                    detaUnit.IsDefultValue = unitData.IsDefultValue;
-                                    detaUnit.DataAttrUnitId = unitData.DataAttrUnitId;
-                                    await _unitDetailValuesRepository.UpdateAsync(detaUnit);
+                                    unitDetail.MaxLimit = unitData.MaxLimit;
+                                    unitDetail.MinLimit = unitData.MinLimit;
+                                    unitDetail.IsDefultValue = unitData.IsDefultValue;
+                                    unitDetail.DataAttrUnitId = unitData.DataAttrUnitId;
+                                    await _unitDetailValuesRepository.UpdateAsync(unitDetail);
                                 }
                                 else
                                 {
@@ -314,18 +314,18 @@ namespace Jalrinix.AmManager.DataSync
                             {
                                 // Group details are linked only to fields synced in this pass, so
                                 // details for banned or missing fields are skipped.
-                                var assetFie = newAssetField.FirstOrDefault(m => m.InstanceCustomFieldId == gItem.FieldId);
-                                if (assetFie != null)
+                                var assetField = newAssetField.FirstOrDefault(m => m.InstanceCustomFieldId == gItem.FieldId);
+                                if (assetField != null)
                                 {
                                     // A detail row is inserted only when this field and group pair
                                     // is not already present, which keeps repeated syncs from
                                     // adding duplicates.
-                                    var grouDetail = (await _assetCustomFieldGroupDetailRepository.GetQueryableAsync()).Where(m => m.FieldId == assetFie.Id && m.GroupId == groupId).FirstOrDefault();
-                                    if (grouDetail == null)
+                                    var groupDetail = (await _assetCustomFieldGroupDetailRepository.GetQueryableAsync()).Where(m => m.FieldId == assetField.Id && m.GroupId == groupId).FirstOrDefault();
+                                    if (groupDetail == null)
                                     {
                                         await _assetCustomFieldGroupDetailRepository.InsertAsync(new AssetCustomFieldGroupDetail
                                         {
-                                            FieldId = assetFie.Id,
+                                            FieldId = assetField.Id,
                                             GroupId = groupId,
                                             InstanceFieldGroupDetailId = gItem.Id
                                         });
